@@ -155,6 +155,7 @@ namespace FBScannerPublic
 		blr_domain_name2 = 19,
 		blr_not_nullable = 20,
 		blr_version4 = 4,
+		blr_message = 4,
 		blr_version5 = 5,
 		blr_eoc = 76,
 		/// <summary>

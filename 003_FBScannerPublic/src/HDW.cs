@@ -436,8 +436,8 @@ namespace FBScannerPublic
 			DateTime DtnNew;
 			int days_left_to_show = 1;
 			
-			string s;
-			bool aok = MyRegistry.ReadRegKeyLM_String(sInstallerRegKeyMy, "Key", out s);
+			string s = null;
+			bool aok = MyRegistry.ReadRegKeyLM_String(sInstallerRegKeyMy, "Key", ref s);
 		
 			if (aok)
 			{

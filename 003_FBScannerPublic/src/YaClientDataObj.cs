@@ -20,6 +20,10 @@ namespace FBScannerPublic
         protected long m_iID;
         protected byte[] m_abRes_ForGetBytes;
 
+        public const int CLIENTDATATYPE_LOCKEDDEP = 5;
+        public const int CLIENTDATATYPE_LOGSETTINGS = 20;
+        public enum eYaClientDataObjAction { NEW = 1, UPDATE = 2, DELETE = 3 }
+
         [XmlIgnore]
         public int iObjectType { get { return m_iObjectType; } set { m_iObjectType = value; } }
         [XmlIgnore]
