@@ -1083,7 +1083,7 @@ namespace FBScannerCFG
         public static void TestEvGen()
         {
             FBScannerPublic.RegInfo myRegInfo = new FBScannerPublic.RegInfo();
-            string sKeyValue ;
+            string sKeyValue = null;
             
             // A valid saved registration ends here; otherwise a value based on the current time
             // plus seven days is written once under "Key", and an existing value is never
@@ -1098,7 +1098,7 @@ namespace FBScannerCFG
             dtEvent = dtEvent.AddDays(4);
             dtEvent = dtEvent.AddDays(2);
 
-            bOk = MyRegistry.ReadRegKeyLM_String(CSInstalledServer.sInstallerRegKeyMy, "Key", out sKeyValue);
+            bOk = MyRegistry.ReadRegKeyLM_String(CSInstalledServer.sInstallerRegKeyMy, "Key", ref sKeyValue);
             if (!bOk)
             {
                 FBScannerPublic.HDW.LoadRSAKeys_Self();
