@@ -24,7 +24,7 @@
 #define ERRLEN 2048
 
 typedef struct {
-	int used, dialect;
+	int used, dialect, dll;
 	isc_db_handle db;
 	isc_tr_handle tr;
 	char *dbname, *user, *pwd;
@@ -94,7 +94,7 @@ static int attach(Conn *c, ISC_STATUS *st, int create)
 	return 0;
 }
 
-static int new_conn(const char *db, const char *user, const char *pwd)
+static int new_conn(const char *db, const char *user, const char *pwd, int dll)
 {
 	int h = -1;
 	pthread_mutex_lock(&g_mx);
@@ -103,6 +103,7 @@ static int new_conn(const char *db, const char *user, const char *pwd)
 			h = i;
 			memset(&g_con[i], 0, sizeof(Conn));
 			g_con[i].used = 1;
+			g_con[i].dll = dll;
 			g_con[i].dbname = strdup(db ? db : "");
 			g_con[i].user = strdup(user ? user : "");
 			g_con[i].pwd = strdup(pwd ? pwd : "");
@@ -125,10 +126,10 @@ API void FBClient_Free(int h)
 	pthread_mutex_unlock(&g_mx);
 }
 
-static int connect_to(const char *db, const char *user, const char *pwd, char *err, int size)
+static int connect_to(const char *db, const char *user, const char *pwd, int dll, char *err, int size)
 {
 	ISC_STATUS_ARRAY st;
-	int h = new_conn(db, user, pwd);
+	int h = new_conn(db, user, pwd, dll);
 	copy_out(err, size, "");
 	if (h < 0) { copy_out(err, size, g_err); return -1; }
 	if (attach(&g_con[h], st, 0)) {
@@ -169,9 +170,13 @@ API int FBClient_LoadDLL(const char16_t *path)
 	return id;
 }
 
+/* Also gives back the slots of connections made under this id and already closed
+ * (the create and test commands close their connection, then free the library). */
 API int FBClient_FreeDLL(int dll)
 {
 	if (dll < 0 || dll >= MAXDLL || !g_dll[dll]) return -1;
+	for (int i = 0; i < MAXCON; i++)
+		if (g_con[i].used && g_con[i].dll == dll && !g_con[i].db) FBClient_Free(i);
 	dlclose(g_dll[dll]);
 	g_dll[dll] = NULL;
 	return 0;
@@ -179,8 +184,7 @@ API int FBClient_FreeDLL(int dll)
 
 API int FBClient_Connect(const char *db, const char *user, const char *pwd, int dll, char *err, int size)
 {
-	(void)dll;
-	return connect_to(db, user, pwd, err, size);
+	return connect_to(db, user, pwd, dll, err, size);
 }
 
 API int FBClient_Open(int h)
@@ -398,17 +402,16 @@ static const char SQL_REL[] = "SELECT COUNT(*) FROM RDB$RELATIONS WHERE RDB$RELA
 
 API int FBScannerLogNative_Connect(const char *db, const char *user, const char *pwd, int genStep, int dll, char *err, int size)
 {
-	(void)genStep; (void)dll;
-	return connect_to(db, user, pwd, err, size);
+	(void)genStep;
+	return connect_to(db, user, pwd, dll, err, size);
 }
 
 API int FBScannerLogNative_CreateDB(int *outH, const char *db, const char *user, const char *pwd, int dll, char *err, int size)
 {
 	ISC_STATUS_ARRAY st;
-	(void)dll;
 	*outH = -1;
 	copy_out(err, size, "");
-	int h = new_conn(db, user, pwd);
+	int h = new_conn(db, user, pwd, dll);
 	if (h < 0) { copy_out(err, size, g_err); return 0; }
 	if (!attach(&g_con[h], st, 0)) { *outH = h; return 1; }
 	if (!attach(&g_con[h], st, 1)) { *outH = h; return 2; }
