@@ -301,6 +301,8 @@ namespace FBScannerPublic
 			}
 			public void Send()
 			{
+				// Cut the excluded bytes first, so the size sent is the size left.
+				ExcludeTransferExctract();
 				Send(abBuffer, iBufferSize);
 			}
 			/// <summary>

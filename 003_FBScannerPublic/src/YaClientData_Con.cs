@@ -154,6 +154,7 @@ namespace FBScannerPublic {
 
       o_.iResult = iResult;
     }
+    public int iProcessorTimeProc { get { return m_iUserProcessorTimeProc + m_iPrivilegedProcessorTimeProc; } }
     public long iClientFlags
     {
       get { return m_iClientFlags; }

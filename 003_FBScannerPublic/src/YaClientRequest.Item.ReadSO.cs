@@ -126,6 +126,7 @@ namespace FBScannerPublic
                         break;
                     default:
                         Int32 iLnR = this.iSQL_Len;
+                        if (!bCompact && (eSQL_Type == SQL_TYPE.SQL_SHORT || eSQL_Type == SQL_TYPE.SQL_SHORT_NULLABLE)) iLnR = 4;    // XDR short: 4 bytes
                         if (ab_TempBuf != null)
                         {
                             if (ab_TempBuf.Length < iLnR) ab_TempBuf = new Byte[iLnR];  // realloc

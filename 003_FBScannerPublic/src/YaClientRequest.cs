@@ -59,7 +59,7 @@ namespace FBScannerPublic
         /// </summary>
         protected virtual Item SetBytes_ItemFromBLR(Byte[] ab_CString, Int32 i_EndPos, ref Int32 i_Ofs, Item.ErrorDelegate ed_, Boolean b_ServerIB)
         {
-            if (i_Ofs + 4 >= i_EndPos)   // четыре "обязательных" байта
+            if (i_Ofs + 4 > i_EndPos)   // четыре "обязательных" байта
                 return null;
             BLR_CODE eBLRType = (BLR_CODE)ab_CString[i_Ofs++];
             if (eBLRType == BLR_CODE.blr_end && ab_CString[i_Ofs] == (byte)BLR_CODE.blr_eoc)           // blr_end, blr_eoc - признак конца списка данных

@@ -609,7 +609,7 @@ namespace FBScanner
             // The PID is found first by the process that owns the database port. If that fails, it
             // is found by the configured service name. Either way, the process name found is
             // stored in the config for later checks.
-            if (YaIPHlpApi.GetPID_OnListenerPort(i_PortListener, ref s_ServerCSProcess, ref i_PID) == 0)
+            if (YaIPHlpApi.GetPID_OnListenerPort(i_PortListener, out s_ServerCSProcess, out i_PID) == 0)
             {
                 sServerCSProcess = s_ServerCSProcess;
                 return i_PID;
@@ -618,7 +618,7 @@ namespace FBScanner
             string s_ServiceName = sServiceCSName;
             if (0 < s_ServiceName.Length)
             {
-                if (YaIPHlpApi.GetPID_OnServiceName(s_ServiceName, ref s_ServerCSProcess, ref i_PID) == 0)
+                if (YaIPHlpApi.GetPID_OnServiceName(s_ServiceName, out s_ServerCSProcess, out i_PID) == 0)
                 {
                     sServerCSProcess = s_ServerCSProcess;
                     return i_PID;
@@ -1645,16 +1645,16 @@ namespace FBScanner
                 {
                     foreach (AutoPriorityItem o_API in m_oCFG.loAutoPriority)
                     {
-                        // The DatabaseIC type matches the name case-insensitively and Database
-                        // matches it exactly. Whichever matching rule comes first in the list
+                        // The DataBase type matches the name case-insensitively and
+                        // DataBaseCaseSensitive matches it exactly. Whichever matching rule comes first in the list
                         // wins.
-                        if (o_API.eType == AutoPriorityItem.AutoPriorityType.DatabaseIC && o_API.sValue.ToUpper() == s_DBName.ToUpper())
+                        if (o_API.eType == AutoPriorityItem.AutoPriorityType.DataBase && o_API.sValue.ToUpper() == s_DBName.ToUpper())
                         {
                             _priority = o_API.ePriority;
                             b_Result = true;
                             break;
                         }
-                        if (o_API.eType == AutoPriorityItem.AutoPriorityType.Database && o_API.sValue == s_DBName)
+                        if (o_API.eType == AutoPriorityItem.AutoPriorityType.DataBaseCaseSensitive && o_API.sValue == s_DBName)
                         {
                             _priority = o_API.ePriority;
                             b_Result = true;
@@ -1680,7 +1680,7 @@ namespace FBScanner
                 {
                     foreach (AutoPriorityItem o_API in m_oCFG.loAutoPriority)
                     {
-                        if (o_API.eType == AutoPriorityItem.AutoPriorityType.DBUserIC && o_API.sValue.ToUpper() == s_DBUser.ToUpper())
+                        if (o_API.eType == AutoPriorityItem.AutoPriorityType.DataBaseUser && o_API.sValue.ToUpper() == s_DBUser.ToUpper())
                         {
                             _priority = o_API.ePriority;
                             b_Result = true;
