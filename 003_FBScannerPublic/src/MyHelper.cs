@@ -1936,7 +1936,7 @@ namespace FBScannerPublic
             if (sCurrentPath.Length == 0)
                 return sCurrentPath;
 
-            return sCurrentPath + @"\" + m_sRealtimeConfigPath;
+            return Path.Combine(sCurrentPath, m_sRealtimeConfigPath);
         }//
 
         #region WorkWithIITs

@@ -22,12 +22,21 @@ namespace FBScanner.Tests
 	public class ServerFixture : IDisposable
 	{
 		public readonly YaServer oServer;
-		public readonly int iClientPort = FreePort(3150);
-		public readonly int iMonitorPort = FreePort(30150);
+		public readonly int iClientPort;
+		public readonly int iMonitorPort;
 		public readonly string sRepo;
 
-		public ServerFixture()
+		public ServerFixture() : this(3150, 30150)
 		{
+		}
+
+		/// <summary>
+		/// A further server from the given ports on, with more cfg lines (key and value).
+		/// </summary>
+		internal ServerFixture(int i_ClientFrom, int i_MonitorFrom, params string[] as_CFG)
+		{
+			iClientPort = FreePort(i_ClientFrom);
+			iMonitorPort = FreePort(i_MonitorFrom);
 			sRepo = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(sRepo, "stubs/firebird/start"))) sRepo = Path.GetDirectoryName(sRepo.TrimEnd('/'));
 			Process.Start("bash", Path.Combine(sRepo, "stubs/firebird/start")).WaitForExit();
@@ -38,7 +47,7 @@ namespace FBScanner.Tests
 				new[] { "CLIENT_INTERFACE", "127.0.0.1" }, new[] { "CLIENT_PORT", iClientPort.ToString() }, new[] { "MONITOR_INTERFACE", "127.0.0.1" },
 				new[] { "MONITOR_PORT", iMonitorPort.ToString() }, new[] { "VIEWER_REFRESH_TIME", "300" } })
 				s_CFG += YaServerCFG.SaveCFG_ParamName_Grow(as_[0]) + as_[1] + "\n";
-			File.WriteAllText(Path.Combine(s_Dir, "FBScannerSVC.cfg"), s_CFG);
+			File.WriteAllText(Path.Combine(s_Dir, "FBScannerSVC.cfg"), s_CFG + string.Join("\n", as_CFG));
 			oServer = FBScannerSVC.FBScannerSVCApp.Start(s_Dir);
 			using (FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=3053;Database=test;User=SYSDBA;Password=masterkey;Pooling=false"))
 			{
@@ -132,7 +141,7 @@ namespace FBScanner.Tests
 	}
 
 	[TestCaseOrderer("FBScanner.Tests.ServerTestOrderer", "FBScanner.Tests")]
-	public class ServerTests : IClassFixture<ServerFixture>
+	public partial class ServerTests : IClassFixture<ServerFixture>
 	{
 		private readonly ServerFixture m_oFx;
 
@@ -157,9 +166,9 @@ namespace FBScanner.Tests
 			return WaitFor(() => f() ? "" : null) != null;
 		}
 
-		private FbConnection Open()
+		private FbConnection Open(string s_Database = "test")
 		{
-			FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + m_oFx.iClientPort + ";Database=test;User=SYSDBA;Password=masterkey;Pooling=false");
+			FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + m_oFx.iClientPort + ";Database=" + s_Database + ";User=SYSDBA;Password=masterkey;Pooling=false");
 			c.Open();
 			return c;
 		}
@@ -174,10 +183,10 @@ namespace FBScanner.Tests
 		/// <summary>
 		/// Opens a client through the proxy and finds its connection record: ids only grow.
 		/// </summary>
-		private FbConnection Open(MonitorClient m, out YaClientData_Con o_Con)
+		private FbConnection Open(MonitorClient m, out YaClientData_Con o_Con, string s_Database = "test")
 		{
 			long i_After = FBScannerLogServer.GEN_ID__Mem();
-			FbConnection c = Open();
+			FbConnection c = Open(s_Database);
 			o_Con = m.Find<YaClientData_Con>(o => o.iObjectType == 1 && o.iID > i_After && o.bConnected);
 			Assert.NotNull(o_Con);
 			return c;

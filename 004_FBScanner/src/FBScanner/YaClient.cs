@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using FBScannerPublic;
@@ -21,6 +22,7 @@ namespace FBScanner
         private const int INVALID_OBJECT = 0xFFFF;
         private const int DSQL_drop = 2;
         private const byte isc_info_sql_get_plan = 22;
+        private const int isc_random = 335544382;
 
         private class Stmt
         {
@@ -53,6 +55,7 @@ namespace FBScanner
         private int m_iWaitClockSUM_Prev;
         private int m_iNumPerConnect;
         private bool m_bAttached;
+        private TCPDump m_oTCPDump;
         private object m_oLock = new object();
 
         public YaClient(int i_ID, Socket socket_Client, YaServer ya_Server) : base(socket_Client, null)
@@ -63,6 +66,22 @@ namespace FBScanner
             m_oCon.dtLastActivityIn = m_oCon.dtStart;
             m_oCon.iClientFlags = ya_Server.iClientFlagsDefault;
             m_oCon.abClient_IP = ((IPEndPoint)socket_Client.RemoteEndPoint).Address.GetAddressBytes();
+            lock (ya_Server.oSubnetNameList) m_oCon.sSubnetName = ya_Server.oSubnetNameList.GetSubnetName(m_oCon.abClient_IP);
+            m_oCon.DNS_BeginRequestClientName();
+            // Traffic of each connection: a dump of up to DEBUG_TCP_DUMP_PER_CONNECT bytes, saved
+            // all along with DEBUG_TCP_DUMP_SAVE_ALL, else only when the stream cannot be followed.
+            if (ya_Server.iDebug_TCPDumpPerConnect > 0)
+            {
+                m_oTCPDump = new TCPDump();
+                m_oTCPDump.iMaxSize = ya_Server.iDebug_TCPDumpPerConnect;
+                m_oTCPDump.sConfig = ya_Server.sCFG_String;
+                if (ya_Server.bDebug_TCPDumpSaveAll) m_oTCPDump.AutosaveInit();
+            }
+            if (ya_Server.TraceIn() || ya_Server.TraceOut())
+            {
+                Directory.CreateDirectory(ya_Server.sLogsFilePath.TrimEnd('\\'));
+                sLogName = ya_Server.sLogsFilePath + "Trace_" + m_oCon.iID + ".txt";
+            }
         }
 
         #region members the server uses
@@ -263,6 +282,8 @@ namespace FBScanner
         /// </summary>
         public override bool Send(StateObject so_)
         {
+            // The first chunk of each direction arrives before the dump can be attached.
+            if (so_.oTCPDump != m_oTCPDump) { so_.oTCPDump = m_oTCPDump; so_.TCPDump_Add(); }
             try
             {
                 lock (m_oLock)
@@ -280,6 +301,7 @@ namespace FBScanner
             {
                 // The stream can no longer be followed: forward the rest as it is.
                 MyError.ErrorLog("Client " + sClient_IP + " Exception: " + e);
+                if (m_oTCPDump != null) m_oTCPDump.Save("Exception: " + e.Message);
                 so_.ReadToEnd();
                 lock (m_oLock) m_qRequest.Clear();
             }
@@ -298,6 +320,15 @@ namespace FBScanner
                 so.m_whRead.Set();
             }
             Detach();
+            if (m_oTCPDump != null) m_oTCPDump.AutosaveClose();
+        }
+
+        /// <summary>
+        /// MOA_TRACE_IN traces what the client sends, MOA_TRACE_OUT what the server answers.
+        /// </summary>
+        public override void OnTrace(StateObject so_, string s_, byte[] ab_, int i_Size)
+        {
+            if (so_.bIn ? m_oServer.TraceIn() : m_oServer.TraceOut()) MyHelper.AddTrace(s_, so_.bIn ? 0 : 1, ab_, i_Size, 0, sLogName, m_mutexTrace);
         }
         #endregion
 
@@ -335,6 +366,9 @@ namespace FBScanner
         private void ParseIn(StateObject so_)
         {
             Request o_Req = new Request();
+            // An attachment is held back until its DPB shows whether a restriction refuses it.
+            P_OP e_Next = so_.iTail >= 4 ? MyHelper.GetBytes_OP(so_.abBuffer, so_.BufferOffsetGet()) : P_OP.op_void;
+            if (e_Next == P_OP.op_attach || e_Next == P_OP.op_create) so_.ReplacementInjectBegin();
             o_Req.eOP = so_.ReadOP();
             Stmt o_St;
             switch (o_Req.eOP)
@@ -348,7 +382,17 @@ namespace FBScanner
                     ReadHandle(so_);
                     o_Req.abFile = ReadString(so_);
                     o_Req.abDPB = ReadString(so_);
-                    break;
+                    if (o_Req.eOP == P_OP.op_service_attach) break;
+                    ReadDPB(o_Req.abDPB);
+                    string s_Refused = Restriction_Check(MyHelper.GetString(o_Req.abFile));
+                    if (s_Refused == null)
+                    {
+                        so_.ReplacementInjectEnd();
+                        break;
+                    }
+                    so_.ReplacementInjectEnd(new byte[0]);
+                    SendError(s_Refused);
+                    return;
                 case P_OP.op_transaction:
                 case P_OP.op_reconnect:
                     ReadHandle(so_);
@@ -418,7 +462,12 @@ namespace FBScanner
                         int i_Tr = ReadHandle(so_);
                         int i_Handle = ReadHandle(so_);
                         so_.ReadBuffer(4);
+                        // A statement a replacement rule matches goes to the server as its replacement.
+                        so_.ReplacementInjectBegin();
                         byte[] ab_SQL = ReadString(so_);
+                        YaClientData_QueryReplacement.Result o_Replacement = m_oServer.QueryReplacementsProcess(ab_SQL);
+                        if (o_Replacement != null) so_.ReplacementInjectEnd(o_Replacement.AsCString());
+                        else so_.ReplacementInjectEnd();
                         ReadString(so_);
                         so_.ReadBuffer(4);
                         lock (m_oLock)
@@ -612,14 +661,7 @@ namespace FBScanner
         private void InjectPlanRequest(StateObject so_, int i_Handle, Stmt o_St)
         {
             // op, statement, incarnation, items (length 1, get_plan, padding), buffer length
-            int[] ai = { (int)P_OP.op_info_sql, i_Handle, 0, 1, 0, 32000 };
-            byte[] ab = new byte[ai.Length * 4];
-            for (int i = 0; i < ai.Length; i++)
-            {
-                byte[] ab_ = BitConverter.GetBytes(ai[i]);
-                MyHelper.InverseBytes_B4(0, ref ab_);
-                Array.Copy(ab_, 0, ab, i * 4, 4);
-            }
+            byte[] ab = XDR(new int[] { (int)P_OP.op_info_sql, i_Handle, 0, 1, 0, 32000 }, 0);
             ab[16] = isc_info_sql_get_plan;
             if (so_.iBufferSize + ab.Length > StateObject.BUFFER_SIZE) return;
             so_.Inject(ab, ab.Length);
@@ -628,6 +670,50 @@ namespace FBScanner
             o_Req.oSt = o_St;
             o_Req.bHidden = true;
             Push(o_Req);
+        }
+
+        /// <summary>
+        /// The values as big-endian words, followed by i_Extra zero bytes.
+        /// </summary>
+        private static byte[] XDR(int[] ai, int i_Extra)
+        {
+            byte[] ab = new byte[ai.Length * 4 + i_Extra];
+            for (int i = 0; i < ai.Length; i++)
+            {
+                byte[] ab_ = BitConverter.GetBytes(ai[i]);
+                MyHelper.InverseBytes_B4(0, ref ab_);
+                Array.Copy(ab_, 0, ab, i * 4, 4);
+            }
+            return ab;
+        }
+
+        /// <summary>
+        /// The first restriction of the attaching user decides; the result is the refusal the
+        /// client is shown, null lets the attachment through.
+        /// </summary>
+        private string Restriction_Check(string s_Database)
+        {
+            YaClientData_Restriction o_R = null;
+            if (!m_oServer.GetRestriction_On_DBUser(m_oCon.sDBUser, ref o_R)) return null;
+            string s = "Restriction for user " + m_oCon.sDBUser + ": ";
+            if (!o_R.CheckDatabase(s_Database)) return s + "database " + s_Database + " is not allowed";
+            if (!o_R.CheckIP(m_oCon.abClient_IP)) return s + "client address " + sClient_IP + " is not allowed";
+            if (!o_R.CheckClientProcessName(m_oCon.sClientProcessName)) return s + "client process " + m_oCon.sClientProcessName + " is not allowed";
+            if (o_R.iMaxConnections > 0 && m_oServer.GetConnections_On_DBUser(m_oCon.sDBUser).FindAll(o => o.bConnected).Count >= o_R.iMaxConnections)
+                return s + "more than " + o_R.iMaxConnections + " connections are not allowed";
+            return null;
+        }
+
+        /// <summary>
+        /// Answers the client's request with an error op_response (no object, no data) whose
+        /// status vector isc_arg_gds isc_random isc_arg_string s_Message clients show as the text.
+        /// </summary>
+        private void SendError(string s_Message)
+        {
+            byte[] ab_Msg = MyHelper.GetBytes(s_Message);
+            byte[] ab = XDR(new int[] { (int)P_OP.op_response, 0, 0, 0, 0, (int)ISC_STATUS.isc_arg_gds, isc_random, (int)ISC_STATUS.isc_arg_string, ab_Msg.Length }, MyHelper.DataAlign(ab_Msg.Length, 4) + 4);
+            Array.Copy(ab_Msg, 0, ab, 36, ab_Msg.Length);
+            m_socketClient.Send(ab);
         }
 
         private void SetTransaction(YaClientData o_CD, int i_Tr)
@@ -699,7 +785,11 @@ namespace FBScanner
                         if (o_Req != null && o_Req.bHidden) so_.ExcludeTransferBegin(-4);
                         int i_Object = so_.ReadInt32_Inverse() & 0xFFFF;
                         so_.ReadBuffer(8);
+                        int i_DataOfs = so_.BufferOffsetGet() + 4;
                         byte[] ab_Data = ReadString(so_);
+                        // The server's address for the event channel: family, port, IP.
+                        if (o_Req != null && o_Req.eOP == P_OP.op_connect_request && ab_Data.Length >= 4 && so_.BufferOffsetGet() >= i_DataOfs + 4)
+                            EventChannel_New(so_.abBuffer, i_DataOfs + 2);
                         List<int> li = new List<int>();
                         so_.ReadStatusVector(ref li);
                         if (o_Req != null && o_Req.bHidden) so_.ExcludeTransferEnd();
@@ -745,6 +835,32 @@ namespace FBScanner
         }
 
         /// <summary>
+        /// The port the server opened for the event channel (big-endian at ab_[i_Ofs]) is replaced
+        /// by a listener of this server, whose connection is relayed to the server's port.
+        /// </summary>
+        private void EventChannel_New(byte[] ab_, int i_Ofs)
+        {
+            EventListener.EventListener_Data o_Data = new EventListener.EventListener_Data();
+            o_Data.iPort_FBServer = (ushort)((ab_[i_Ofs] << 8) | ab_[i_Ofs + 1]);
+            o_Data.listener = m_oServer.ListenerClient_New(0);
+            o_Data.listener.Start();
+            int i_Port = ((IPEndPoint)o_Data.listener.LocalEndpoint).Port;
+            ab_[i_Ofs] = (byte)(i_Port >> 8);
+            ab_[i_Ofs + 1] = (byte)i_Port;
+            m_oServer.m_oEventListener.BeginAcceptSocket(EventChannel_OnAccept, o_Data);
+        }
+
+        private void EventChannel_OnAccept(EventListener.EventListener_Data o_Data)
+        {
+            o_Data.listener.Stop();
+            Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            s.Connect(m_oServer.sServerFb, o_Data.iPort_FBServer);
+            TcpTunnel o_Tunnel = new TcpTunnel(o_Data.socketClient, s);
+            o_Tunnel.sLogName = sLogName;
+            o_Tunnel.Run();
+        }
+
+        /// <summary>
         /// Applies a reply to what its request asked for. Runs under the lock.
         /// </summary>
         private void OnResponse(Request o_Req, int i_Object, byte[] ab_Data, int i_Result)
@@ -760,8 +876,8 @@ namespace FBScanner
                     if (!b_Ok) break;
                     m_oCon.iAttachment = i_Object;
                     m_oCon.sDatabase = MyHelper.GetString(o_Req.abFile);
-                    ReadDPB(o_Req.abDPB);
                     m_oCon.bConnected = true;
+                    SetConnectPriority();
                     m_bAttached = true;
                     m_oServer.OnClient_Attach(this);
                     break;
@@ -837,6 +953,20 @@ namespace FBScanner
             o_Query.RecreateID();
             m_oServer.LatestQueryes_Add(o_Query);
             m_oServer.OnClient_Log(m_oCon, (YaClientData)o_CD.MakeCopy((int)YaClientDataObj.eYaClientDataObjAction.NEW));
+        }
+
+        /// <summary>
+        /// The first auto-priority rule on the client's name or address, database or user sets the
+        /// connection's priority; a Classic server's process of the connection gets it too.
+        /// </summary>
+        private void SetConnectPriority()
+        {
+            ProcessPriorityClass e_Priority = ProcessPriorityClass.Normal;
+            if (!m_oServer.GetConnectPriority_On_Client(m_oCon.sClient_Name ?? "", sClient_IP, ref e_Priority)
+                && !m_oServer.GetConnectPriority_On_DBName(m_oCon.sDatabase, ref e_Priority)
+                && !m_oServer.GetConnectPriority_On_DBUser(m_oCon.sDBUser ?? "", ref e_Priority)) return;
+            m_oCon.SetPriorityClass(e_Priority);
+            if (m_oServer.bIsClassic) m_oServer.Priority_OnPID(iPID, e_Priority);
         }
 
         /// <summary>
