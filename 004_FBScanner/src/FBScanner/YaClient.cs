@@ -61,7 +61,7 @@ namespace FBScanner
         public YaClient(int i_ID, Socket socket_Client, YaServer ya_Server) : base(socket_Client, null)
         {
             m_oServer = ya_Server;
-            m_oCon = ya_Server.Create_YaClientData_Con(0);
+            m_oCon = ya_Server.Create_YaClientData_Con(i_ID);
             m_oCon.dtStart = MyHelper.Now;
             m_oCon.dtLastActivityIn = m_oCon.dtStart;
             m_oCon.iClientFlags = ya_Server.iClientFlagsDefault;
@@ -874,7 +874,6 @@ namespace FBScanner
                 case P_OP.op_create:
                     m_oCon.iResult = i_Result;
                     if (!b_Ok) break;
-                    m_oCon.iAttachment = i_Object;
                     m_oCon.sDatabase = MyHelper.GetString(o_Req.abFile);
                     m_oCon.bConnected = true;
                     SetConnectPriority();

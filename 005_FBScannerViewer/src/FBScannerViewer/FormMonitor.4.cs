@@ -662,7 +662,7 @@ namespace FBScannerViewer
 
         private void OAT_Click()
         {
-            OAT_Click_Community();
+            OAT_Click_Full();
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ namespace FBScannerViewer
 		[STAThread]
 		private static void Main(string[] args)
 		{
+			FBScannerPublic.MyHelper.sCurrentPath = Application.StartupPath;
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(defaultValue: false);
 			Application.Run(new FormMonitor());
