@@ -227,6 +227,23 @@ namespace FBScanner.Tests
 		}
 
 		[Fact]
+		public void EachConnectionCarriesItsOwnNumberToItsTransactions()
+		{
+			// The viewer's tree hangs transactions under the connection with the same iAttachment.
+			YaClientData_Con o_Con1, o_Con2;
+			using (MonitorClient m = new MonitorClient(m_oFx.iMonitorPort))
+			using (FbConnection c1 = Open(m, out o_Con1))
+			using (FbConnection c2 = Open(m, out o_Con2))
+			using (FbTransaction t = c2.BeginTransaction())
+			{
+				Scalar(c2, "select count(*) from rdb$database", t);
+				YaClientData o_Tr = m.Find<YaClientData>(o => o.iObjectType == 2 && o.iAttachmentID == o_Con2.iID);
+				Assert.NotEqual(o_Con1.iAttachment, o_Con2.iAttachment);
+				Assert.Equal(o_Con2.iAttachment, o_Tr.iAttachment);
+			}
+		}
+
+		[Fact]
 		public void ConsoleFindsConnectionOnClientIPAndReportsMissingPID()
 		{
 			Func<string, string> Console_ = s_Args =>
