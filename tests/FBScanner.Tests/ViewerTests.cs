@@ -356,7 +356,8 @@ namespace FBScanner.Tests
 				FormMonitor o_Form = v.oForm;
 				r.Read();
 				RightClickRow(o_Form, Row(o_Form, o => o.iLevel == 0));
-				Assert.True(DialogShows(o_Form, "toolStripMenuItemLockedDependencies_Click", "formLockedDependencies", g => Has(g, "RDB$RELATIONS")));
+				// The server sends the list in one snapshot only; a viewer that skipped it opens the dialog again.
+				Assert.True(Enumerable.Range(0, 3).Any(i => DialogShows(o_Form, "toolStripMenuItemLockedDependencies_Click", "formLockedDependencies", g => Has(g, "RDB$RELATIONS"), 5)));
 			}
 		}
 
@@ -370,7 +371,7 @@ namespace FBScanner.Tests
 				Click(o_Form, "toolStripMenuItemProfilerCollectData_Click");
 				Assert.True(WaitFor(() => (o_Form.oMonitorClient.aoCDSnapShot.iServerStyle & 64) != 0));
 				new FbCommand("select count(*) from rdb$relations where rdb$relation_id = 4712", c).ExecuteScalar();
-				Assert.True(DialogShows(o_Form, "toolStripMenuItemProfilerShowResult_Click", "formProfilerResult", g => Has(g, "4712")));
+				Assert.True(Enumerable.Range(0, 3).Any(i => DialogShows(o_Form, "toolStripMenuItemProfilerShowResult_Click", "formProfilerResult", g => Has(g, "4712"), 5)));
 				using (Answer())
 					Click(o_Form, "toolStripMenuItemProfilerClearData_Click");
 				Click(o_Form, "toolStripMenuItemProfilerCollectData_Click");
@@ -574,6 +575,43 @@ namespace FBScanner.Tests
 				o_Time.Value = i_Old;
 				Call(o_Options, "Server_Apply");
 				Assert.True(WaitFor(() => v.oForm.oMonitorClient.iClientTimeout == i_Old));
+			}
+		}
+
+		[Fact]
+		public void OptionsCreatesLogDatabaseAndTestsConnection()
+		{
+			string s_File = "/tmp/fbs_opt_" + Guid.NewGuid().ToString("N") + ".fdb";
+			using (Viewer v = Connected())
+			using (FormOptions o_Options = Options(v.oForm))
+			{
+				TextBox o_CS = Field<TextBox>(o_Options, "textBoxNativeConnection"), o_Messages = Field<TextBox>(o_Options, "textBoxMessages");
+				Func<int, string, string> f_Send = (i_Command, s_Password) =>
+				{
+					o_Messages.Clear();
+					o_CS.Text = "Database=127.0.0.1/3053:" + s_File + ";User=SYSDBA;Password=" + s_Password;
+					Call(o_Options, "LogSettings_Send", i_Command);
+					WaitFor(() => o_Messages.Text.Length > 0);
+					return o_Messages.Text;
+				};
+				try
+				{
+					Assert.StartsWith("Database log has been created.", f_Send(4231, "masterkey"));
+					using (FbConnection o = new FbConnection("DataSource=127.0.0.1;Port=3053;Database=" + s_File + ";User=SYSDBA;Password=masterkey;Pooling=false"))
+					using (FbCommand o_Cmd = new FbCommand("SELECT COUNT(*) FROM RDB$RELATIONS WHERE RDB$RELATION_NAME IN ('FBSCANNER$LOG', 'FBSCANNER$VERSION', 'FBSCANNER$TRA')", o))
+					{
+						o.Open();
+						Assert.Equal(3, Convert.ToInt32(o_Cmd.ExecuteScalar()));
+					}
+					Assert.StartsWith("Test connection succeeded.", f_Send(4232, "masterkey"));
+					string s_Failed = f_Send(4232, "wrong");
+					Assert.StartsWith("Test connection failed.", s_Failed);
+					Assert.Contains("password", s_Failed);
+				}
+				finally
+				{
+					File.Delete(s_File);
+				}
 			}
 		}
 

@@ -262,6 +262,10 @@ namespace FBScanner
                             m_oSSCurrent.iID = m_iSSID + 1;
                         }
                         m_oSSNext = m_oSSOnServer;
+                        // A message stays in each snapshot until one holding it is the one sent.
+                        if (m_oSSNext != null)
+                            lock (m_loMessage._list)
+                                m_loMessage._list.RemoveAll(o_M => m_oSSNext.loClientData.Exists(o_S => o_S.iID == o_M.iID));
                     }
 
 					StartStreamOut();
@@ -1229,8 +1233,6 @@ namespace FBScanner
 
             Interlocked.Exchange( ref this.m_iProfiler_GetResult, 0 );
 			m_loProfiler_GetResult.Clear();
-			
-			m_loMessage.Clear();
 
 
             //--- Replace the snapshot on server ---
