@@ -437,8 +437,7 @@ namespace FBScanner
                 case P_OP.op_allocate_statement:
                     ReadHandle(so_);
                     o_St = new Stmt();
-                    o_St.oCD = m_oServer.Create_YaClientData(m_oCon.iAttachment, YaClientData.OBJECT_TYPE__STATEMENT);
-                    o_St.oCD.iAttachmentID = m_oCon.iID;
+                    o_St.oCD = NewStatementData();
                     o_St.oCD.dtStart = MyHelper.Now;
                     o_St.oCD.cStatementState = 'A';
                     m_oStAllocated = o_St;
@@ -506,14 +505,10 @@ namespace FBScanner
                         }
                         lock (m_oLock)
                         {
-                            SetTransaction(o_St.oCD, i_Tr);
                             o_St.oCD.abCommand = SubstituteParams(o_St.oCD.abCommandNoParam, lab_Params);
                             o_St.oCD.iFetchCount = 0;
                             o_St.oCD.iResult = 0;
-                            o_St.oCD.dtStart = MyHelper.Now;
-                            o_St.oCD.iNumPerConnect = ++m_iNumPerConnect;
-                            o_St.oCD.cStatementState = 'E';
-                            m_oCPU.Start(o_St.oCD);
+                            StartExecute(o_St.oCD, i_Tr);
                         }
                         o_Req.oSt = o_St;
                     }
@@ -538,15 +533,10 @@ namespace FBScanner
                         so_.ReadBuffer(4);
                         lock (m_oLock)
                         {
-                            o_St.oCD = m_oServer.Create_YaClientData(m_oCon.iAttachment, YaClientData.OBJECT_TYPE__STATEMENT);
-                            o_St.oCD.iAttachmentID = m_oCon.iID;
-                            SetTransaction(o_St.oCD, i_Tr);
+                            o_St.oCD = NewStatementData();
                             o_St.oCD.abCommand = ab_SQL;
                             o_St.oCD.abCommandNoParam = ab_SQL;
-                            o_St.oCD.dtStart = MyHelper.Now;
-                            o_St.oCD.iNumPerConnect = ++m_iNumPerConnect;
-                            o_St.oCD.cStatementState = 'E';
-                            m_oCPU.Start(o_St.oCD);
+                            StartExecute(o_St.oCD, i_Tr);
                         }
                         o_Req.oSt = o_St;
                     }
@@ -721,6 +711,26 @@ namespace FBScanner
             YaClientData o_Tr;
             o_CD.iTransaction = i_Tr;
             o_CD.iTransactionID = m_loTr.TryGetValue(i_Tr, out o_Tr) ? o_Tr.iID : 0;
+        }
+
+        private YaClientData NewStatementData()
+        {
+            YaClientData o_CD = m_oServer.Create_YaClientData(m_oCon.iAttachment, YaClientData.OBJECT_TYPE__STATEMENT);
+            o_CD.iAttachmentID = m_oCon.iID;
+            return o_CD;
+        }
+
+        /// <summary>
+        /// A statement starts running in transaction i_Tr: its start time, its number on the
+        /// connection, state 'E' and the CPU count from now.
+        /// </summary>
+        private void StartExecute(YaClientData o_CD, int i_Tr)
+        {
+            SetTransaction(o_CD, i_Tr);
+            o_CD.dtStart = MyHelper.Now;
+            o_CD.iNumPerConnect = ++m_iNumPerConnect;
+            o_CD.cStatementState = 'E';
+            m_oCPU.Start(o_CD);
         }
 
         /// <summary>
