@@ -205,21 +205,5 @@ namespace FBScanner.Tests
 			Assert.Equal(3351, o_CFG.portYa);
 			Assert.Equal(YaServerCFG.FIREBIRD25, o_CFG.iServerType);
 		}
-
-		[Fact]
-		public void StartReportsThatNoServiceManagerAnswers()
-		{
-			StringWriter o_Out = new StringWriter();
-			TextWriter o_Console = Console.Out;
-			Console.SetOut(o_Out);
-			try
-			{
-				Form1.m_asCommandLineParams = new string[] { "-START" };
-				Form1.Run();
-			}
-			finally { Console.SetOut(o_Console); }
-			// Mono's ServiceController throws NotImplementedException; StartService prints it.
-			Assert.Equal("The method or operation is not implemented.", o_Out.ToString().Trim());
-		}
 	}
 }

@@ -10,8 +10,6 @@ using FBScanner;
 using FBScannerPublic;
 using FirebirdSql.Data.FirebirdClient;
 using Xunit;
-using Xunit.Abstractions;
-using Xunit.Sdk;
 
 namespace FBScanner.Tests
 {
@@ -80,19 +78,6 @@ namespace FBScanner.Tests
 	}
 
 	/// <summary>
-	/// ServerStyle restarts the client listener, which on Linux cannot bind again while a
-	/// connection the server closed first is in TIME_WAIT: it runs before any client has
-	/// connected, and the monitor's disconnect, which closes from the server's side, runs last.
-	/// </summary>
-	public class ServerTestOrderer : ITestCaseOrderer
-	{
-		public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
-		{
-			return testCases.OrderBy(o => o.TestMethod.Method.Name.StartsWith("ServerStyle") ? 0 : o.TestMethod.Method.Name.StartsWith("Disconnect") ? 2 : 1);
-		}
-	}
-
-	/// <summary>
 	/// A monitor logged in through ViewerClientInstant. Every received record is kept (All), and
 	/// the delta snapshots are applied to the current state (Current).
 	/// </summary>
@@ -140,7 +125,6 @@ namespace FBScanner.Tests
 		}
 	}
 
-	[TestCaseOrderer("FBScanner.Tests.ServerTestOrderer", "FBScanner.Tests")]
 	public partial class ServerTests : IClassFixture<ServerFixture>
 	{
 		private readonly ServerFixture m_oFx;
@@ -450,17 +434,70 @@ namespace FBScanner.Tests
 		}
 
 		[Fact]
-		public void ServerStyleBlocksAndAllowsNewConnections()
+		public void ServerStyleBlocksAndAllowsNewConnectionsAfterServerClosedAClient()
 		{
+			YaClientData_Con o_Con;
 			using (MonitorClient m = new MonitorClient(m_oFx.iMonitorPort))
 			{
-				Assert.NotNull(WaitFor(() => m.oLast));
+				// The server closes this connection itself: its socket waits (FIN_WAIT, TIME_WAIT) on the client port.
+				FbConnection c = Open(m, out o_Con);
+				m.oClient.SendData((int)eFBScannerProtocol.Disconnect_OnID, o_Con.iID, 0L);
+				Assert.True(WaitFor(() => !m.Current.Any(o => o.iID == o_Con.iID)));
 				m.oClient.SendData((int)eFBScannerProtocol.ServerStyle_Enable, 1L, 0L);
 				Assert.True(WaitFor(() => (m.oLast.m_iServerStyle & 1) != 0));
 				Thread.Sleep(500);
 				Assert.ThrowsAny<Exception>(() => Open().Dispose());
 				m.oClient.SendData((int)eFBScannerProtocol.ServerStyle_Disable, 1L, 0L);
-				Assert.True(WaitFor(() => { try { Open().Dispose(); return true; } catch (Exception) { return false; } }));
+				Assert.True(WaitFor(() => { try { using (FbConnection c2 = Open()) return Scalar(c2, "select 1 from rdb$database") != null; } catch (Exception) { return false; } }));
+				try { c.Dispose(); } catch (Exception) { }
+			}
+		}
+
+		[Fact]
+		public void ClassicConnectionsCarryTheirOwnProcessAndKillProcessEndsOnlyThatOne()
+		{
+			Func<string, Process> Firebird = s_Script =>
+			{
+				ProcessStartInfo o = new ProcessStartInfo("bash", Path.Combine(m_oFx.sRepo, "stubs/firebird", s_Script)) { UseShellExecute = false };
+				o.EnvironmentVariables["FB_STATE"] = "/tmp/fbscanner-fb-classic";
+				o.EnvironmentVariables["FB_PORT"] = "3054";
+				o.EnvironmentVariables["FB_SERVER_MODE"] = "Classic";
+				return Process.Start(o);
+			};
+			Firebird("start").WaitForExit();
+			try
+			{
+				using (ServerFixture o_Fx = new ServerFixture(3170, 30170, "IS_CLASSIC 1", "IB_PORT 3054"))
+				using (MonitorClient m = new MonitorClient(o_Fx.iMonitorPort))
+				{
+					FbConnection Open_(out YaClientData_Con o_Con)
+					{
+						long i_After = FBScannerLogServer.GEN_ID__Mem();
+						FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + o_Fx.iClientPort + ";Database=test;User=SYSDBA;Password=masterkey;Pooling=false");
+						c.Open();
+						o_Con = m.Find<YaClientData_Con>(o => o.iObjectType == 1 && o.iID > i_After && o.bConnected);
+						Assert.NotNull(o_Con);
+						return c;
+					}
+					YaClientData_Con o_1, o_2;
+					FbConnection c1 = Open_(out o_1);
+					using (FbConnection c2 = Open_(out o_2))
+					{
+						int i_Listener;
+						YaIPHlpApi.GetPID_OnListenerPort(3054, out i_Listener);
+						Assert.True(o_1.iPID > 0 && o_2.iPID > 0);
+						Assert.Equal(3, new HashSet<int> { i_Listener, o_1.iPID, o_2.iPID }.Count);
+						// The viewer's Kill process sends KillProcess_OnID.
+						m.oClient.SendData((int)eFBScannerProtocol.KillProcess_OnID, o_1.iID, 0L);
+						Assert.True(WaitFor(() => { try { Scalar(c1, "select 1 from rdb$database"); return false; } catch (Exception) { return true; } }));
+						try { c1.Dispose(); } catch (Exception) { }
+						Assert.Equal(1, Convert.ToInt32(Scalar(c2, "select 1 from rdb$database")));
+					}
+				}
+			}
+			finally
+			{
+				Firebird("stop").WaitForExit();
 			}
 		}
 

@@ -133,9 +133,9 @@ namespace FBScanner.Tests
 			Call(o_, s_Handler, null, EventArgs.Empty);
 		}
 
-		private FbConnection Open(ViewerServerFixture o_Server = null)
+		private FbConnection Open()
 		{
-			FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + (o_Server ?? m_oFx).iClientPort + ";Database=test;User=SYSDBA;Password=masterkey;Pooling=false");
+			FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + m_oFx.iClientPort + ";Database=test;User=SYSDBA;Password=masterkey;Pooling=false");
 			c.Open();
 			return c;
 		}
@@ -162,12 +162,12 @@ namespace FBScanner.Tests
 		}
 
 		/// <summary>A window connected to the server, after the password prompt.</summary>
-		private Viewer Connected(ViewerServerFixture o_Server = null)
+		private Viewer Connected()
 		{
 			Viewer o_ = new Viewer();
 			using (Answer())
 			{
-				o_.oForm.Connect("127.0.0.1:" + (o_Server ?? m_oFx).iMonitorPort);
+				o_.oForm.Connect("127.0.0.1:" + m_oFx.iMonitorPort);
 				Assert.True(WaitFor(() => o_.oForm.bConnected && o_.oForm.oMonitorClient.aoCDSnapShot != null));
 			}
 			return o_;
@@ -251,22 +251,27 @@ namespace FBScanner.Tests
 		}
 
 		[Fact]
-		public void PingOneThenAllFillsPingColumn()
+		public void PingOneThenAllFillsPingColumnWhichShowsWhileARowHasOne()
 		{
-			using (FbConnection c1 = Open())
-			using (FbConnection c2 = Open())
 			using (Viewer v = Connected())
 			{
 				FormMonitor o_Form = v.oForm;
-				Assert.True(WaitFor(() => o_Form.DataGridViewMain().Rows.Cast<FBScannerGridRow>().Count(o => o.iLevel == 0) == 2));
-				List<FBScannerGridRow> lo_ = o_Form.DataGridViewMain().Rows.Cast<FBScannerGridRow>().Where(o => o.iLevel == 0).ToList();
-				FBScannerGridRow o_1 = lo_[0], o_2 = lo_[1];
-				RightClickRow(o_Form, o_1);
-				Click(o_Form, "toolStripMenuItemPingId_Click");
-				Assert.True(WaitFor(() => o_1.Cells["ColumnPing"].Value.ToString().Length > 0));
-				Assert.Equal("", o_2.Cells["ColumnPing"].Value);
-				Click(o_Form, "toolStripMenuItemPingAll_Click");
-				Assert.True(WaitFor(() => o_2.Cells["ColumnPing"].Value.ToString().Length > 0));
+				DataGridViewColumn o_Column = o_Form.DataGridViewMain().Columns["ColumnPing"];
+				using (FbConnection c1 = Open())
+				using (FbConnection c2 = Open())
+				{
+					Assert.True(WaitFor(() => o_Form.DataGridViewMain().Rows.Cast<FBScannerGridRow>().Count(o => o.iLevel == 0) == 2));
+					Assert.False(o_Column.Visible);
+					List<FBScannerGridRow> lo_ = o_Form.DataGridViewMain().Rows.Cast<FBScannerGridRow>().Where(o => o.iLevel == 0).ToList();
+					FBScannerGridRow o_1 = lo_[0], o_2 = lo_[1];
+					RightClickRow(o_Form, o_1);
+					Click(o_Form, "toolStripMenuItemPingId_Click");
+					Assert.True(WaitFor(() => o_1.Cells["ColumnPing"].Value.ToString().Length > 0 && o_Column.Visible));
+					Assert.Equal("", o_2.Cells["ColumnPing"].Value);
+					Click(o_Form, "toolStripMenuItemPingAll_Click");
+					Assert.True(WaitFor(() => o_2.Cells["ColumnPing"].Value.ToString().Length > 0));
+				}
+				Assert.True(WaitFor(() => !o_Form.DataGridViewMain().Rows.Cast<FBScannerGridRow>().Any(o => o.iLevel == 0) && !o_Column.Visible));
 			}
 		}
 
@@ -291,21 +296,18 @@ namespace FBScanner.Tests
 		[Fact]
 		public void DenyThenAllowNewConnections()
 		{
-			// A server of its own: it reopens its client listener, which fails while sockets the
-			// server closed wait (TIME_WAIT) on that port.
-			using (ViewerServerFixture o_Server = new ViewerServerFixture())
-			using (Viewer v = Connected(o_Server))
+			using (Viewer v = Connected())
 			{
 				FormMonitor o_Form = v.oForm;
 				Click(o_Form, "toolStripMenuItemDenyNewClientConnections_Click");
 				Assert.True(WaitFor(() => o_Form.bDenyNewConnections));
 				// The server closes its listener within a moment; a client then meets no listener.
 				Thread.Sleep(600);
-				Assert.ThrowsAny<Exception>(() => Open(o_Server).Dispose());
+				Assert.ThrowsAny<Exception>(() => Open().Dispose());
 				Click(o_Form, "toolStripMenuItemAllowClientConnections_Click");
 				Assert.True(WaitFor(() => !o_Form.bDenyNewConnections));
 				// The server opens its listener again within a moment.
-				Assert.True(WaitFor(() => { try { Open(o_Server).Dispose(); return true; } catch (FbException) { return false; } }));
+				Assert.True(WaitFor(() => { try { Open().Dispose(); return true; } catch (FbException) { return false; } }));
 			}
 		}
 
@@ -334,15 +336,17 @@ namespace FBScanner.Tests
 		}
 
 		[Fact]
-		public void LatestQueryDialogListsTheClientsStatements()
+		public void LatestQueryDialogListsTheClientsStatementsWithRowsFetched()
 		{
 			using (FbConnection c = Open())
 			using (Viewer v = Connected())
 			{
 				FormMonitor o_Form = v.oForm;
-				new FbCommand("select count(*) from rdb$relations where rdb$relation_id = 4711", c).ExecuteScalar();
+				using (FbDataReader r = new FbCommand("select rdb$relation_id from rdb$relations where rdb$relation_id < 3 or rdb$relation_id = 4711", c).ExecuteReader())
+					while (r.Read()) { }
 				RightClickRow(o_Form, Row(o_Form, o => o.iLevel == 0));
-				Assert.True(DialogShows(o_Form, "toolStripMenuItemLatestQuery_Click", "formLatestQuery", g => Has(g, "4711")));
+				Assert.True(DialogShows(o_Form, "toolStripMenuItemLatestQuery_Click", "formLatestQuery",
+					g => g.Rows.Cast<DataGridViewRow>().Any(r => ("" + r.Cells["Query"].Value).Contains("4711") && "3" == "" + r.Cells["Fetched"].Value)));
 			}
 		}
 

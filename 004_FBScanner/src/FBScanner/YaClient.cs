@@ -29,6 +29,7 @@ namespace FBScanner
             public YaClientData oCD;
             public StatementParams oIn;
             public StatementParams oOut;
+            public YaClientData oLatest;
         }
 
         private class Request
@@ -56,6 +57,7 @@ namespace FBScanner
         private int m_iNumPerConnect;
         private bool m_bAttached;
         private TCPDump m_oTCPDump;
+        private string m_sServerProcess;
         private object m_oLock = new object();
 
         public YaClient(int i_ID, Socket socket_Client, YaServer ya_Server) : base(socket_Client, null)
@@ -96,7 +98,8 @@ namespace FBScanner
         public YaClientData_Con oClientData_Connect { get { return m_oCon; } }
 
         /// <summary>
-        /// Connects the server side; the Firebird process is the owner of the listening port.
+        /// Connects the server side; the Firebird process is the owner of the listening port until
+        /// a Classic server answers the attach.
         /// </summary>
         public bool AttachClient(string s_Host, int i_Port)
         {
@@ -110,11 +113,26 @@ namespace FBScanner
             {
                 return false;
             }
-            string s_Process;
             int i_PID = 0;
-            if (!m_oServer.bIsRemote) YaIPHlpApi.GetPID_OnListenerPort(i_Port, out s_Process, out i_PID);
+            if (!m_oServer.bIsRemote) YaIPHlpApi.GetPID_OnListenerPort(i_Port, out m_sServerProcess, out i_PID);
             m_oCon.iPID = i_PID;
             return true;
+        }
+
+        /// <summary>
+        /// A Classic server hands each connection to a process of its own (named as the listener),
+        /// which owns the server side of this connection's socket once it has answered the attach.
+        /// </summary>
+        private void SetClassicPID()
+        {
+            IPEndPoint o_Local = null, o_Remote = null;
+            foreach (Process p in Process.GetProcessesByName(m_sServerProcess))
+                if (YaIPHlpApi.GetPID_EndPoints(p.Id, ref o_Local, ref o_Remote)
+                    && o_Local.Port == ((IPEndPoint)m_socket2.RemoteEndPoint).Port && o_Remote.Port == ((IPEndPoint)m_socket2.LocalEndPoint).Port)
+                {
+                    m_oCon.iPID = p.Id;
+                    return;
+                }
         }
 
         public void Disconnect(ViewerInstant ya_Monitor)
@@ -819,7 +837,12 @@ namespace FBScanner
                         if (so_.ReadInt32_Inverse() > 0)
                         {
                             o_Req.oOut.ReadSO(so_, m_oProtocol, o_Req.iMessage, null, null);
-                            lock (m_oLock) o_Req.oSt.oCD.iFetchCount++;
+                            lock (m_oLock)
+                            {
+                                o_Req.oSt.oCD.iFetchCount++;
+                                // The latest-query record of this run counts the rows fetched after it.
+                                if (o_Req.oSt.oLatest != null) o_Req.oSt.oLatest.iFetchCount = o_Req.oSt.oCD.iFetchCount;
+                            }
                             break;
                         }
                         Pop();
@@ -886,6 +909,7 @@ namespace FBScanner
                     if (!b_Ok) break;
                     m_oCon.sDatabase = MyHelper.GetString(o_Req.abFile);
                     m_oCon.bConnected = true;
+                    if (m_oServer.bIsClassic && iPID > 0) SetClassicPID();
                     SetConnectPriority();
                     m_bAttached = true;
                     m_oServer.OnClient_Attach(this);
@@ -942,7 +966,7 @@ namespace FBScanner
                         o_CD.tsExecuteTime = new TimeSpan((MyHelper.ClockNow64 - o_Req.iClock) * TimeSpan.TicksPerMillisecond);
                         o_CD.iResult = i_Result;
                         o_CD.cStatementState = b_Ok ? 'c' : 'P';
-                        Statement_Done(o_CD);
+                        o_St.oLatest = Statement_Done(o_CD);
                     }
                     break;
                 case P_OP.op_fetch:
@@ -953,15 +977,17 @@ namespace FBScanner
         }
 
         /// <summary>
-        /// A finished run goes to the latest queries and to the log and profiler.
+        /// A finished run goes to the latest queries, whose record it returns, and to the log and
+        /// profiler.
         /// </summary>
-        private void Statement_Done(YaClientData o_CD)
+        private YaClientData Statement_Done(YaClientData o_CD)
         {
             YaClientData o_Query = (YaClientData)o_CD.MakeCopy();
             o_Query.iObjectType = (int)eYaClientDataObjType.LATESTQUERY;
             o_Query.RecreateID();
             m_oServer.LatestQueryes_Add(o_Query);
             m_oServer.OnClient_Log(m_oCon, (YaClientData)o_CD.MakeCopy((int)YaClientDataObj.eYaClientDataObjAction.NEW));
+            return o_Query;
         }
 
         /// <summary>

@@ -543,7 +543,7 @@ namespace FBScanner
                     oTcpListener = new TcpListener(oAddress, m_oCFG.portMonitor);
                 }
 
-                oTcpListener.ExclusiveAddressUse = true;
+                oTcpListener.ExclusiveAddressUse = Environment.OSVersion.Platform == PlatformID.Win32NT;
                 oTcpListener.Start();
 
                 m_bRunMonitor = true;
@@ -705,7 +705,7 @@ namespace FBScanner
             {
                 TcpListener oTcpListener = ListenerClient_New(m_oCFG.portClient);
 
-                oTcpListener.ExclusiveAddressUse = true;
+                oTcpListener.ExclusiveAddressUse = Environment.OSVersion.Platform == PlatformID.Win32NT;
                 oTcpListener.Start();
 
                 System.Threading.TimerCallback timerCallback = new System.Threading.TimerCallback(OnTimer_Main);
@@ -751,7 +751,7 @@ namespace FBScanner
                         // The listener is restarted on the same endpoint. If the port was taken
                         // meanwhile, the resulting SocketException ends the loop through the catch
                         // below.
-                        oTcpListener.ExclusiveAddressUse = true;
+                        oTcpListener.ExclusiveAddressUse = Environment.OSVersion.Platform == PlatformID.Win32NT;
                         oTcpListener.Start();
 
                         b_Pending = true;

@@ -337,8 +337,8 @@ namespace FBScannerGridStyleControls
 
 		private void FillGrid_After()
 		{
-			// Прячем колонку "Пинг", если пингов нет
-			this.Column_AutoHideWhenEmpty("ColumnPing", 0);
+			// Прячем колонку "Пинг", если пингов нет; shown again once a connection has one
+			this.Columns["ColumnPing"].Visible = !this.Column_AutoHideWhenEmpty("ColumnPing", 0);
 		}
 
 		/// <summary>

@@ -372,9 +372,10 @@ namespace FBScannerViewer
 			//Приоритет процесса
 			Process p_Current = Process.GetCurrentProcess();
 			// The viewer raises its own priority to AboveNormal so the display keeps up under
-			// load.
+			// load, where the system lets it (on Linux only root may raise a priority).
 			if (p_Current != null)
-				p_Current.PriorityClass = ProcessPriorityClass.AboveNormal;
+				try { p_Current.PriorityClass = ProcessPriorityClass.AboveNormal; }
+				catch (System.ComponentModel.Win32Exception) { }
 
 
 			//Изначально ничего не показывает в журнале
