@@ -456,48 +456,38 @@ namespace FBScanner.Tests
 		[Fact]
 		public void ClassicConnectionsCarryTheirOwnProcessAndKillProcessEndsOnlyThatOne()
 		{
-			Func<string, Process> Firebird = s_Script =>
+			// A Classic Firebird beside the default one; it stays up for later runs (run-tests.sh stops it).
+			ProcessStartInfo o_Start = new ProcessStartInfo("bash", Path.Combine(m_oFx.sRepo, "stubs/firebird/start")) { UseShellExecute = false };
+			o_Start.EnvironmentVariables["FB_STATE"] = "/tmp/fbscanner-fb-classic";
+			o_Start.EnvironmentVariables["FB_PORT"] = "3054";
+			o_Start.EnvironmentVariables["FB_SERVER_MODE"] = "Classic";
+			Process.Start(o_Start).WaitForExit();
+			using (ServerFixture o_Fx = new ServerFixture(3170, 30170, "IS_CLASSIC 1", "IB_PORT 3054"))
+			using (MonitorClient m = new MonitorClient(o_Fx.iMonitorPort))
 			{
-				ProcessStartInfo o = new ProcessStartInfo("bash", Path.Combine(m_oFx.sRepo, "stubs/firebird", s_Script)) { UseShellExecute = false };
-				o.EnvironmentVariables["FB_STATE"] = "/tmp/fbscanner-fb-classic";
-				o.EnvironmentVariables["FB_PORT"] = "3054";
-				o.EnvironmentVariables["FB_SERVER_MODE"] = "Classic";
-				return Process.Start(o);
-			};
-			Firebird("start").WaitForExit();
-			try
-			{
-				using (ServerFixture o_Fx = new ServerFixture(3170, 30170, "IS_CLASSIC 1", "IB_PORT 3054"))
-				using (MonitorClient m = new MonitorClient(o_Fx.iMonitorPort))
+				FbConnection Open_(out YaClientData_Con o_Con)
 				{
-					FbConnection Open_(out YaClientData_Con o_Con)
-					{
-						long i_After = FBScannerLogServer.GEN_ID__Mem();
-						FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + o_Fx.iClientPort + ";Database=test;User=SYSDBA;Password=masterkey;Pooling=false");
-						c.Open();
-						o_Con = m.Find<YaClientData_Con>(o => o.iObjectType == 1 && o.iID > i_After && o.bConnected);
-						Assert.NotNull(o_Con);
-						return c;
-					}
-					YaClientData_Con o_1, o_2;
-					FbConnection c1 = Open_(out o_1);
-					using (FbConnection c2 = Open_(out o_2))
-					{
-						int i_Listener;
-						YaIPHlpApi.GetPID_OnListenerPort(3054, out i_Listener);
-						Assert.True(o_1.iPID > 0 && o_2.iPID > 0);
-						Assert.Equal(3, new HashSet<int> { i_Listener, o_1.iPID, o_2.iPID }.Count);
-						// The viewer's Kill process sends KillProcess_OnID.
-						m.oClient.SendData((int)eFBScannerProtocol.KillProcess_OnID, o_1.iID, 0L);
-						Assert.True(WaitFor(() => { try { Scalar(c1, "select 1 from rdb$database"); return false; } catch (Exception) { return true; } }));
-						try { c1.Dispose(); } catch (Exception) { }
-						Assert.Equal(1, Convert.ToInt32(Scalar(c2, "select 1 from rdb$database")));
-					}
+					long i_After = FBScannerLogServer.GEN_ID__Mem();
+					FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + o_Fx.iClientPort + ";Database=test;User=SYSDBA;Password=masterkey;Pooling=false");
+					c.Open();
+					o_Con = m.Find<YaClientData_Con>(o => o.iObjectType == 1 && o.iID > i_After && o.bConnected);
+					Assert.NotNull(o_Con);
+					return c;
 				}
-			}
-			finally
-			{
-				Firebird("stop").WaitForExit();
+				YaClientData_Con o_1, o_2;
+				FbConnection c1 = Open_(out o_1);
+				using (FbConnection c2 = Open_(out o_2))
+				{
+					int i_Listener;
+					YaIPHlpApi.GetPID_OnListenerPort(3054, out i_Listener);
+					Assert.True(o_1.iPID > 0 && o_2.iPID > 0);
+					Assert.Equal(3, new HashSet<int> { i_Listener, o_1.iPID, o_2.iPID }.Count);
+					// The viewer's Kill process sends KillProcess_OnID.
+					m.oClient.SendData((int)eFBScannerProtocol.KillProcess_OnID, o_1.iID, 0L);
+					Assert.True(WaitFor(() => { try { Scalar(c1, "select 1 from rdb$database"); return false; } catch (Exception) { return true; } }));
+					try { c1.Dispose(); } catch (Exception) { }
+					Assert.Equal(1, Convert.ToInt32(Scalar(c2, "select 1 from rdb$database")));
+				}
 			}
 		}
 
