@@ -705,6 +705,8 @@ namespace FBScanner
             {
                 TcpListener oTcpListener = ListenerClient_New(m_oCFG.portClient);
 
+                // Exclusive on Windows only: under Mono the flag turns SO_REUSEADDR off, and Linux
+                // then refuses to bind a port whose closed connections still wait (TIME_WAIT).
                 oTcpListener.ExclusiveAddressUse = Environment.OSVersion.Platform == PlatformID.Win32NT;
                 oTcpListener.Start();
 
