@@ -147,11 +147,8 @@ namespace FBScanner.Tests
 				using (ServerFixture o_Fx = new ServerFixture(3160, 30160, "DEBUG_TCP_DUMP_PER_CONNECT 100000", "DEBUG_TCP_DUMP_SAVE_ALL ON"))
 				{
 					string s_DumpDir = Directory.GetCurrentDirectory();
-					using (FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + o_Fx.iClientPort + ";Database=test;User=SYSDBA;Password=masterkey;Pooling=false"))
-					{
-						c.Open();
+					using (FbConnection c = Open("test", o_Fx))
 						Scalar(c, "select 'dumped' from rdb$database");
-					}
 					string s_File = WaitFor(() => Directory.GetFiles(s_DumpDir, "FBScannerSVC?.fbs_dmp2").FirstOrDefault());
 					Assert.NotNull(s_File);
 					TCPDump o_Dump = new TCPDump();

@@ -150,9 +150,9 @@ namespace FBScanner.Tests
 			return WaitFor(() => f() ? "" : null) != null;
 		}
 
-		private FbConnection Open(string s_Database = "test")
+		private FbConnection Open(string s_Database = "test", ServerFixture o_Fx = null)
 		{
-			FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + m_oFx.iClientPort + ";Database=" + s_Database + ";User=SYSDBA;Password=masterkey;Pooling=false");
+			FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + (o_Fx ?? m_oFx).iClientPort + ";Database=" + s_Database + ";User=SYSDBA;Password=masterkey;Pooling=false");
 			c.Open();
 			return c;
 		}
@@ -167,10 +167,10 @@ namespace FBScanner.Tests
 		/// <summary>
 		/// Opens a client through the proxy and finds its connection record: ids only grow.
 		/// </summary>
-		private FbConnection Open(MonitorClient m, out YaClientData_Con o_Con, string s_Database = "test")
+		private FbConnection Open(MonitorClient m, out YaClientData_Con o_Con, string s_Database = "test", ServerFixture o_Fx = null)
 		{
 			long i_After = FBScannerLogServer.GEN_ID__Mem();
-			FbConnection c = Open(s_Database);
+			FbConnection c = Open(s_Database, o_Fx);
 			o_Con = m.Find<YaClientData_Con>(o => o.iObjectType == 1 && o.iID > i_After && o.bConnected);
 			Assert.NotNull(o_Con);
 			return c;
@@ -465,18 +465,9 @@ namespace FBScanner.Tests
 			using (ServerFixture o_Fx = new ServerFixture(3170, 30170, "IS_CLASSIC 1", "IB_PORT 3054"))
 			using (MonitorClient m = new MonitorClient(o_Fx.iMonitorPort))
 			{
-				FbConnection Open_(out YaClientData_Con o_Con)
-				{
-					long i_After = FBScannerLogServer.GEN_ID__Mem();
-					FbConnection c = new FbConnection("DataSource=127.0.0.1;Port=" + o_Fx.iClientPort + ";Database=test;User=SYSDBA;Password=masterkey;Pooling=false");
-					c.Open();
-					o_Con = m.Find<YaClientData_Con>(o => o.iObjectType == 1 && o.iID > i_After && o.bConnected);
-					Assert.NotNull(o_Con);
-					return c;
-				}
 				YaClientData_Con o_1, o_2;
-				FbConnection c1 = Open_(out o_1);
-				using (FbConnection c2 = Open_(out o_2))
+				FbConnection c1 = Open(m, out o_1, "test", o_Fx);
+				using (FbConnection c2 = Open(m, out o_2, "test", o_Fx))
 				{
 					int i_Listener;
 					YaIPHlpApi.GetPID_OnListenerPort(3054, out i_Listener);
