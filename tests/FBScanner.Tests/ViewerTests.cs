@@ -674,6 +674,33 @@ namespace FBScanner.Tests
 		}
 
 		[Fact]
+		public void GridKeepsAValidCurrentCellWhenItsRowOrARowAboveGoesInCompactView()
+		{
+			using (FormMonitor o_Form = new FormMonitor())
+			{
+				FBScannerGrid o_Grid = o_Form.DataGridViewMain();
+				o_Grid.ViewStyle = 0;
+				o_Grid.FillGrid(new List<YaClientDataObj> { Rec(1, 10, 1, 0, 1), Rec(2, 20, 1, 5, 1), Rec(1, 11, 2, 0, 1), Rec(2, 21, 2, 6, 1) }, DateTime.Now, true, 0);
+				// The second client commits and leaves while its row is current.
+				o_Grid.CurrentCell = o_Grid.GetRow_OnID(11).Cells["ColumnPID"];
+				o_Grid.FillGrid(new List<YaClientDataObj> { Rec(2, 21, 2, 6, 3), Rec(1, 11, 2, 0, 3) }, DateTime.Now, false, 0);
+				Assert.Equal(new long[] { 10, 20 }, o_Grid.Rows.Cast<FBScannerGridRow>().Select(o_ => o_.iID));
+				o_Grid.CurrentCell = o_Grid.Rows[0].Cells["ColumnPID"];
+				Assert.Equal(0, o_Grid.CurrentCellAddress.Y);
+
+				// A hidden row above the current last row goes: the current cell stays on its row.
+				o_Grid.FillGrid(new List<YaClientDataObj> { Rec(1, 12, 3, 0, 1) }, DateTime.Now, false, 0);
+				FBScannerGridRow o_Last = o_Grid.GetRow_OnID(12);
+				o_Grid.CurrentCell = o_Last.Cells["ColumnPID"];
+				o_Grid.FillGrid(new List<YaClientDataObj> { Rec(2, 20, 1, 5, 3) }, DateTime.Now, false, 0);
+				Assert.Equal(o_Last.Index, o_Grid.CurrentCellAddress.Y);
+				o_Grid.CurrentCell = o_Grid.Rows[0].Cells["ColumnPID"];
+				o_Grid.FillGrid(new List<YaClientDataObj>(), DateTime.Now, true, 0);
+				Assert.Equal(0, o_Grid.Rows.Count);
+			}
+		}
+
+		[Fact]
 		public void GridFilterHidesOtherValuesWithTheirStatements()
 		{
 			using (FormMonitor o_Form = new FormMonitor())

@@ -413,7 +413,18 @@ namespace FBScannerGridStyleControls
 						}
 					}
 					// удаляем выбранный Row
+					// Mono's grid keeps its current cell address when the row at or above it goes, so
+					// the current cell is dropped first and set again afterwards if its row stays.
+					DataGridViewCell oCurrent = (this.CurrentCell != null && this.CurrentCell.RowIndex >= tmpRow.Index) ? this.CurrentCell : null;
+					if (oCurrent != null)
+					{
+						this.CurrentCell = null;
+					}
 					this.Rows.Remove(tmpRow);
+					if (oCurrent != null && oCurrent.OwningRow != tmpRow)
+					{
+						this.CurrentCell = oCurrent;
+					}
 					// разбираемся с дочерними строками
 					lRowChild.Remove(tmpRow);
 					foreach (FBScannerGridRow tmpRowChild in lRowChild)
