@@ -81,7 +81,7 @@ namespace FBScannerCFG
                     string s_GuaardianName = CSInstalledServer.GetGuardianName(s_SubKey);
                     // The markers in the list are all lower case, so the path is lowered once and
                     // plain IndexOf matching is done on it.
-                    string s_StartupFileLowerCase = s_StartUpFilePath.ToLower();
+                    string s_StartupFileLowerCase = s_StartUpFilePath.ToLowerInvariant();
                     bool b_Add = false;
                     foreach (string s in lo_Listeligeri)
                     {
