@@ -261,7 +261,7 @@ namespace FBScannerCFG
 			// original text and the offset must be 0. For "C:\fb\fbserver.exe -a -p 3051", n is
 			// 14, the path is the first 18 characters and the arguments are "-a -p 3051".
 			int delta = 4;
-			if(s.IndexOf(".exe") < 0)
+			if(s.ToLower().IndexOf(".exe") < 0)
 			{
 				s = YaServerCFG.AddExe(s);
 				delta = 0;
@@ -409,6 +409,11 @@ namespace FBScannerCFG
 						}
 						catch
 						{}
+						if(!bPortFound)
+						{
+							m_sArgsPort = "";
+							i += 2;
+						}
 						break;
 					}
 					if(i > 0)
@@ -447,8 +452,7 @@ namespace FBScannerCFG
 							s = strArray[i + 1];
 							// Only a value that starts with '/' is taken as a port, and the slash
 							// is stripped before the number is parsed.
-							if('/' != s[0])
-								break;
+							if('/' == s[0])
 							try
 							{
 								n = Convert.ToInt32(s.Substring(1));
@@ -471,6 +475,12 @@ namespace FBScannerCFG
 							}
 							catch
 							{}
+							// A value that is not a port is dropped together with its switch.
+							if(!bPortFound)
+							{
+								m_sArgsPortBefore = m_sArgsPortBefore.Substring(0, m_sArgsPortBefore.Length - strArray[i].Length - (i > 0 ? 1 : 0));
+								i += 2;
+							}
 							break;
 						}
 					}
@@ -601,7 +611,14 @@ namespace FBScannerCFG
 						}
 						//------
 						osct[i].Stop();
-						osct[i].WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 3));
+						try
+						{
+							osct[i].WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 3));
+						}
+						catch (System.ServiceProcess.TimeoutException)
+						{
+							osct[i].WaitForStatus(ServiceControllerStatus.Stopped);
+						}
 					}
 					else if(as_ServiceName[i] != "FBScannerService")
 					{
@@ -612,8 +629,8 @@ namespace FBScannerCFG
 				}
 				catch (Exception)
 				{
-					// Any failure while opening or stopping a service drops it, so the final loop
-					// will not try to start it.
+					// Any failure while opening or stopping a service, other than a slow stop, drops
+					// it, so the final loop will not try to start it.
 					osct[i].Dispose();
 					osct[i] = null;
 				}
