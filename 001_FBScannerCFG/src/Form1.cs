@@ -723,9 +723,10 @@ namespace FBScannerCFG
              }
             cbIBServerType.Items.AddRange(m_oCFG.asServerTypeTitle);
 
-            // Index 0 is "* (All)" in both branches, so the saved client interface is reset to all
-            // on each load. If no address is found the list is empty and this throws.
-            cbIBClient.SelectedIndex = 0;
+            // The saved client interface is selected when listed; otherwise index 0, "* (All)".
+            // If no address is found the list is empty and this throws.
+            int iSavedClient = cbIBClient.FindStringExact(m_oCFG.serverClient);
+            cbIBClient.SelectedIndex = iSavedClient >= 0 ? iSavedClient : 0;
 
             // If mode is "First time install"...
             // And Firebird servers detected...
@@ -735,9 +736,8 @@ namespace FBScannerCFG
                 FirstTimeAttach();
             }
 
-            // A saved type of 0 leaves both combos as set by server selection or first-time
-            // defaults.
-            if (m_oCFG.bFileExists == true && m_oCFG.iServerType != 0 ) 
+            // An existing config restores both combos from the saved type and mode.
+            if (m_oCFG.bFileExists == true) 
             {
                 cbIBServerType.SelectedIndex = m_oCFG.iServerType;
                 if( m_oCFG.bIsRemote)
