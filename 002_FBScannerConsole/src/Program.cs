@@ -83,13 +83,24 @@ namespace FBScannerConsole
             if( !ExtractArgs( as_Args))
                 return false;
 
+            Boolean b_Started = false;
+
             foreach( CMD o_Cmd in loCmd ) 
             {
                 if( o_Cmd.eCMD == CMD.TYPE.on_server_pid ||
                      o_Cmd.eCMD == CMD.TYPE.on_client_pid ||
                      o_Cmd.eCMD == CMD.TYPE.on_client_ip )
                 {
+                    // Each query waits for the previous one to finish and prints its result.
+                    if( b_Started )
+                    {
+                        m_whWait.WaitOne();
+                        Console.WriteLine( m_sConsole );
+                        m_sConsole = null;
+                    }
+
                     RunConsole( o_Cmd );
+                    b_Started = true;
                 }
             }
 
