@@ -99,11 +99,13 @@ namespace FBScannerPublic
 				}
 				else
 				{
+					ReleaseWaitingReader(so);
 					so.oClient.Close(so.bIn);
 				}
 			}
 			catch (System.ArgumentNullException ee)
 			{
+				ReleaseWaitingReader(so);
 				if (so != null && so.oClient != null && false == so.oClient.m_bManualDisconnect)
 					MyError.ErrorLog("ArgumentNullException: " + ee);
 				else if (so.oClient != null)
@@ -111,27 +113,38 @@ namespace FBScannerPublic
 			}
 			catch (System.Net.Sockets.SocketException)
 			{
+				ReleaseWaitingReader(so);
 				if (so.oClient != null)
 					so.oClient.Close(so.bIn);
 			}
 			catch (System.ObjectDisposedException)
 			{
 				// happend when socket was closed by so_Read.Close()
+				ReleaseWaitingReader(so);
 				if (so.oClient != null)
 					so.oClient.Close(so.bIn);
 			}
 			catch (System.IO.IOException)
 			{
+				ReleaseWaitingReader(so);
 				if (so.oClient != null)
 					so.oClient.Close(so.bIn);
 			}
 			catch (System.Exception ee)
 			{
+				ReleaseWaitingReader(so);
 				if (so != null && so.oClient != null && false == so.oClient.m_bManualDisconnect)
 					MyError.ErrorLog("Exception: " + ee);
 				else if (so.oClient != null)
 					so.oClient.Close(so.bIn);
 			}
+		}
+		private static void ReleaseWaitingReader(StateObject so_)
+		{
+			if (so_ == null || false == so_.bWaitAdditionalData) return;
+			so_.bWaitAdditionalData = false;
+			so_.OnAfterRead(0);
+			so_.m_whRead.Set();
 		}
 		/// <summary>
 		/// Per-direction read state: a fixed 8 KB buffer, a read cursor (m_iBufferOffset), the
@@ -225,9 +238,11 @@ namespace FBScannerPublic
 				}
 				catch (System.Net.Sockets.SocketException)
 				{
+					ClientAsyncObj.ReleaseWaitingReader(this);
 				}
 				catch (System.ObjectDisposedException)
 				{
+					ClientAsyncObj.ReleaseWaitingReader(this);
 				}
 			}
 			/// <summary>
@@ -280,10 +295,11 @@ namespace FBScannerPublic
 						{
 							BeginReceive();
 							// Blocks the calling thread until OnStream sees bWaitAdditionalData
-							// and sets m_whRead. This must not run on the only thread that
-							// completes receives, or it never wakes.
+							// and sets m_whRead, or the stream ends. This must not run on the only
+							// thread that completes receives, or it never wakes.
 							m_whRead.WaitOne();
 							m_whRead.Reset();
+							if (0 == iBufferSize) return;
 						}
 					}
 					else
@@ -318,9 +334,8 @@ namespace FBScannerPublic
 
 			private void SendIndirect(byte[] ab_, int i_Size)
 			{
-				// Checks iBufferSize, not i_Size, so a flush of the replacement buffer is skipped
-				// whenever the current chunk is empty.
-				if (0 == iBufferSize) return;
+				// Nothing to send when the given data is empty.
+				if (0 == i_Size) return;
 				if (oClient != null)
 					oClient.OnTrace(this, "S", ab_, i_Size);
 				if (socketWrite != null)
@@ -854,7 +869,8 @@ namespace FBScannerPublic
 
 			private bool bTransfer = true;
 			/// <summary>
-			/// Signalled by OnStream when the data a blocked ReadBuffer waits for has arrived.
+			/// Signalled by OnStream when the data a blocked ReadBuffer waits for has arrived, or
+			/// when the stream ends.
 			/// </summary>
 			public System.Threading.ManualResetEvent m_whRead = new System.Threading.ManualResetEvent(false);
 
