@@ -1159,13 +1159,14 @@ namespace FBScannerPublic
         }
 
         /// <summary>
-        /// Returns the first non-null entry with the ID, or null. Every entry is cast to
-        /// YaClientData during the loop.
+        /// Returns the first non-null entry with the ID, or null. Entries that are not
+        /// YaClientData are skipped during the loop.
         /// </summary>
         public YaClientData Get_OnID(Int64 i_ID)
         {
-            foreach (YaClientData oCD in m_loClientData)
+            foreach (YaClientDataObj oObj in m_loClientData)
             {
+                YaClientData oCD = oObj as YaClientData;
                 if (oCD != null)
                 {
                     if (oCD.iID == i_ID)
@@ -1272,8 +1273,12 @@ namespace FBScannerPublic
                 }
                 else
                 {
-                    // Only the first resolved address is tested.
-                    System.Net.IPAddress addr = System.Net.Dns.GetHostEntry(s_Interface).AddressList[0];
+                    // A literal address is used as given. Otherwise only the first resolved address is tested.
+                    System.Net.IPAddress addr;
+                    if (!System.Net.IPAddress.TryParse(s_Interface, out addr))
+                    {
+                        addr = System.Net.Dns.GetHostEntry(s_Interface).AddressList[0];
+                    }
 
                     listener = new System.Net.Sockets.TcpListener(addr, i_ListenerPort);
                 }
