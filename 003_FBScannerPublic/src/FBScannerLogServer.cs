@@ -268,9 +268,15 @@ namespace FBScannerPublic
         }
         private void OnTimer_DenyOfServiceLog(object state)
         {
-            // Restores only the type. Connections are opened again on demand by Check_Connection
-            // or by the native client.
+            // Restores the type and recreates the OLE DB/ODBC connections released by Close.
+            // Connections are opened again on demand by Check_Connection or by the native client.
             m_iType = m_iDenyOfService_Type;
+            if (m_iType == LOGSERVER_TYPE__OLEDB || m_iType == LOGSERVER_TYPE__ODBC)
+            {
+                m_transaction = null;
+                m_transactionGEN_ID = null;
+                Make_Connection();
+            }
             MyError.Log("\tSQL-log has been automaticaly enabled.");
 
             m_timerDenyOfServiceLog.Dispose();
@@ -1325,7 +1331,7 @@ namespace FBScannerPublic
                 Check_Parameter(command_, "PREPARE_TIME", LOGSERVER_PARAMTYPE__INTEGER).Value = o_CD.tsPrepareTime.Ticks/10000;
                 Check_Parameter(command_, "EXECUTE_TIME", LOGSERVER_PARAMTYPE__INTEGER).Value = o_CD.tsExecuteTime.Ticks/10000;
                 Check_Parameter(command_, "FETCH_COUNT", LOGSERVER_PARAMTYPE__INTEGER).Value = o_CD.iFetchCount;
-                Check_Parameter(command_, "ID", LOGSERVER_PARAMTYPE__BIGINT).Value = o_CD.iID;
+                Check_Parameter(command_, "ID", LOGSERVER_PARAMTYPE__BIGINT).Value = o_CD.iID_ForLog;
             }
             if (o_CD.iAction == YaClientData.ACTION_DELETE)
             {
@@ -1337,7 +1343,7 @@ namespace FBScannerPublic
                 Check_Parameter(command_, "PREPARE_TIME", LOGSERVER_PARAMTYPE__INTEGER).Value = o_CD.tsPrepareTime.Ticks/10000;
                 Check_Parameter(command_, "EXECUTE_TIME", LOGSERVER_PARAMTYPE__INTEGER).Value = o_CD.tsExecuteTime.Ticks/10000;
                 Check_Parameter(command_, "FETCH_COUNT", LOGSERVER_PARAMTYPE__INTEGER).Value = o_CD.iFetchCount;
-                Check_Parameter(command_, "ID", LOGSERVER_PARAMTYPE__BIGINT).Value = o_CD.iID;
+                Check_Parameter(command_, "ID", LOGSERVER_PARAMTYPE__BIGINT).Value = o_CD.iID_ForLog;
             }
         }
         /// <summary>
@@ -1849,6 +1855,7 @@ namespace FBScannerPublic
                         SetParams(oChCom.dbCommand, o_CD);
                         oChCom.Prepare();
                         oChCom.dbCommand.ExecuteNonQuery();
+                        o_CD.bState_ForLog_Saved = true;
                         // Recorded so a later insert for the same record becomes an update in
                         // Check_CachedCommand.
                         if (o_CD.iAction == YaClientData.ACTION_INSERT)
