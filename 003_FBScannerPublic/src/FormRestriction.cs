@@ -143,8 +143,8 @@ namespace FBScannerPublic
             {
                 o.m_iID = FBScannerLogServer.GEN_ID__Mem();
             }
-            // Value.ToString() throws on an empty cell. The OK handler catches this and logs it.
-            o.m_sDatabase = lo_Cell[1].Value.ToString();
+            // An empty cell reads as empty text.
+            o.m_sDatabase = Convert.ToString(lo_Cell[1].Value);
             // The access text maps back to a bool only by matching Items[1], so "Allow" must stay
             // at index 1 of both the toolbar combo and ColumnAccess. Any other text, including a
             // blank cell, reads as deny.
@@ -187,9 +187,9 @@ namespace FBScannerPublic
                 o.m_iID = FBScannerLogServer.GEN_ID__Mem();
             }
             // IP start and end are stored as the typed text, with no parsing or range check in
-            // this form. An empty cell throws like the other readers.
-            o.sIPStart = lo_Cell[1].Value.ToString();
-            o.sIPEnd = lo_Cell[2].Value.ToString();
+            // this form. An empty cell reads as empty text.
+            o.sIPStart = Convert.ToString(lo_Cell[1].Value);
+            o.sIPEnd = Convert.ToString(lo_Cell[2].Value);
             return o;
         }
 
@@ -232,7 +232,7 @@ namespace FBScannerPublic
             {
                 o.m_iID = FBScannerLogServer.GEN_ID__Mem();
             }
-            o.m_sClientProcessName = lo_Cell[1].Value.ToString();
+            o.m_sClientProcessName = Convert.ToString(lo_Cell[1].Value);
             o.m_bAccess = (lo_Cell[3].Value.ToString() == this.tscbClientProcessNameAccessDefault.Items[1].ToString());
             return o;
         }
