@@ -40,11 +40,11 @@ namespace FBScannerPublic
 		   [MarshalAs(UnmanagedType.LPStr)] string lpszName,
 		   uint flFlags,
 		   uint ulReserved,
-		   ref MAPIRecipDesc lppRecip);
+		   ref IntPtr lppRecip);
 
 		[DllImport("MAPI32.DLL")]
 		private static extern uint MAPIFreeBuffer(
-		 MAPIRecipDesc pv);
+		 IntPtr pv);
 
 		[DllImport("MAPI32.DLL")]
 		private static extern uint MAPISaveMail(
@@ -148,14 +148,16 @@ namespace FBScannerPublic
 
 			string sTo = "test.recipient@mail.example";
 			MAPIRecipDesc mapiRecipDesc = new MAPIRecipDesc();
+			IntPtr pRecip = IntPtr.Zero;
 			// If the name fails to resolve, the session is closed before returning so it is not
 			// left open.
-			if (MAPI32Wrapper.SUCCESS_SUCCESS != MAPI32Wrapper.MAPIResolveName(lhSession, IntPtr.Zero, sTo, 0, 0, ref mapiRecipDesc))
+			if (MAPI32Wrapper.SUCCESS_SUCCESS != MAPI32Wrapper.MAPIResolveName(lhSession, IntPtr.Zero, sTo, 0, 0, ref pRecip))
 			{
 				MAPI32Wrapper.MAPILogoff(lhSession, IntPtr.Zero, 0, 0);
 				System.Environment.CurrentDirectory = directory;
 				return false;
 			}
+			System.Runtime.InteropServices.Marshal.PtrToStructure(pRecip, mapiRecipDesc);
 			mapiRecipDesc.ulRecipClass = MAPI32Wrapper.MAPI_TO; //TO
 
 			MAPIMessage mapiMsg = new MAPIMessage();
@@ -179,7 +181,7 @@ namespace FBScannerPublic
 			nReturn = MAPI32Wrapper.MAPISendMail(lhSession, IntPtr.Zero, mapiMsg, MAPI32Wrapper.MAPI_LOGON_UI, 0);
 			if (MAPI32Wrapper.SUCCESS_SUCCESS != nReturn)
 			{
-				MAPI32Wrapper.MAPIFreeBuffer(mapiRecipDesc);
+				MAPI32Wrapper.MAPIFreeBuffer(pRecip);
 			  MAPI32Wrapper.MAPILogoff(lhSession, IntPtr.Zero, 0, 0);
 			  System.Environment.CurrentDirectory = directory;
 			  return false;
