@@ -1269,15 +1269,18 @@ namespace FBScannerPublic
                             return true;
                         }
                     case ISC_STATUS.isc_arg_interpreted:
-                        // These tags are logged and their payload is not consumed, so the next
-                        // loop reads the payload as a tag.
+                        // These tags are logged and their string payload (length, text and
+                        // padding) is skipped.
                         MyError.ErrorLog("[BUGCHECK] GetBytes_StatusVector.isc_arg_interpreted");
+                        GetBytes_CString(ab_, ref i_Ofs);
                         break;
                     case ISC_STATUS.isc_arg_string:
                         MyError.ErrorLog("[BUGCHECK] GetBytes_StatusVector.isc_arg_string");
+                        GetBytes_CString(ab_, ref i_Ofs);
                         break;
                     case ISC_STATUS.isc_arg_cstring:
                         MyError.ErrorLog("[BUGCHECK] GetBytes_StatusVector.isc_arg_cstring");
+                        GetBytes_CString(ab_, ref i_Ofs);
                         break;
 
                     default:
@@ -1552,7 +1555,7 @@ namespace FBScannerPublic
 
             // The fraction separator may be '.' or ',', depending on what TimeSpan.ToString
             // writes.
-            int i_Ofs = s_Result.IndexOfAny(new char[] { '.', ',' });
+            int i_Ofs = s_Result.IndexOfAny(new char[] { '.', ',' }, s_Result.LastIndexOf(':') + 1);
             if (i_Ofs < 0)
             {
                 if (i_Digits <= 0)
