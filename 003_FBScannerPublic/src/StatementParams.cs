@@ -529,12 +529,13 @@ namespace FBScannerPublic
 
 		public void CopyList(StatementParams lo_, bool b_In, YaClientProtocol o_Protocol)
 		{
-			List<StatementParam> lo = b_In ? loIn : loOut;
+			StatementParamList lo = b_In ? loIn : loOut;
 			// lo_ must not be null. Items are copied one by one, so later edits to either list do
 			// not affect the other.
-			List<StatementParam> loFrom = b_In ? lo_.loIn : lo_.loOut;
+			StatementParamList loFrom = b_In ? lo_.loIn : lo_.loOut;
 
 			lo.Clear();
+			lo.eSubType = loFrom.eSubType;
 			foreach (StatementParam op in loFrom)
 			{
 				lo.Add(new StatementParam(op));
