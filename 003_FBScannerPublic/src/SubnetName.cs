@@ -263,12 +263,22 @@ namespace FBScannerPublic
                 (m_aiBetweenStart.Length == m_aiBetweenEnd.Length) &&
                 (ab_IP.Length <= m_aiBetweenStart.Length))
             {
+                bool bAboveStart = false;
+                bool bBelowEnd = false;
                 for (int i = 0; i < ab_IP.Length; i++)
                 {
                     int i1 = Convert.ToInt32(ab_IP[i]);
 
-                    if (i1 < m_aiBetweenStart[i]) return false;
-                    if (i1 > m_aiBetweenEnd[i]) return false;
+                    if (!bAboveStart)
+                    {
+                        if (i1 < m_aiBetweenStart[i]) return false;
+                        if (i1 > m_aiBetweenStart[i]) bAboveStart = true;
+                    }
+                    if (!bBelowEnd)
+                    {
+                        if (i1 > m_aiBetweenEnd[i]) return false;
+                        if (i1 < m_aiBetweenEnd[i]) bBelowEnd = true;
+                    }
                 }
 
                 s_Res = this.sName;
@@ -279,11 +289,11 @@ namespace FBScannerPublic
         }
 
         /// <summary>
-        /// base.GetHashCode is by reference, so equal copies usually hash differently.
+        /// Built from the ID, name and mask, so equal copies hash the same.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ m_iID.GetHashCode() ^ m_sName.GetHashCode();
+            return m_iID.GetHashCode() ^ m_sName.GetHashCode() ^ m_sMask.GetHashCode();
         }
     }
 }
