@@ -197,7 +197,7 @@ namespace FBScannerPublic
                 fs.Close();
 
                 // Only "\r\n" separates lines, and empty lines are skipped. A null from a bad line
-                // is still added to the list.
+                // is not added to the list.
                 string[] as_Lines = s_Log.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
                 foreach (string s_Line in as_Lines)
@@ -205,7 +205,10 @@ namespace FBScannerPublic
                     if (s_Line.Length > 0)
                     {
                         byte[] ab_ = LoadLog_Line(s_Line);
-                        li.Add(ab_);
+                        if (ab_ != null)
+                        {
+                            li.Add(ab_);
+                        }
                     }
                 }
             }
@@ -555,6 +558,7 @@ namespace FBScannerPublic
             Console.WriteLine("Writing to " + s_FileName);
 
             // A full save always rewrites the file with a single header and a single block.
+            lock (this)
             using (BinaryWriter oBinWriter = new BinaryWriter(File.Open(s_FileName, FileMode.Create)))
             {
                 int i_ItemCount = m_lo.Count;
@@ -601,6 +605,7 @@ namespace FBScannerPublic
             UnlockFileName();
 
             m_sFileName = null;
+            m_bFileCreated = false;
         }
 
         System.Threading.Timer m_timer;
