@@ -100,14 +100,15 @@ namespace FBScannerPublic
 
 				/// <summary>
 				/// Returns the record for i_Number, creating it through d_ when it is missing. The
-				/// existence check and the factory call run outside the lock, so two callers can
-				/// both create a record and the later one replaces the earlier.
+				/// existence check and the factory call run under the lock, so only one caller
+				/// creates a missing record.
 				/// </summary>
 				public YaClientData AtOnNumber(int i_Number, OnNotExistsItem_BeforeInsert d_)
 				{
 						if (m_htByNumber == null) throw new Exception("ACCESS_BY_NUMBER not set");
 						if (d_ == null) throw new ArgumentException();
 
+						lock (this)
 						if (!m_htByNumber.ContainsKey(i_Number))
 						{
 								YaClientData o_NewValue = d_.Invoke(i_Number);
