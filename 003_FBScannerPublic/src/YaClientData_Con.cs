@@ -458,26 +458,26 @@ namespace FBScannerPublic {
     }
 
     /// <summary>
-    /// Mixes the same connection fields that Equals compares, except that the byte and ping arrays
-    /// contribute their reference hashes rather than their contents.
+    /// Mixes the same connection fields that Equals compares; the byte and ping arrays contribute
+    /// hashes of their contents.
     /// </summary>
     public override int GetHashCode()
     {
       int h = base.GetHashCode();
-      h ^= m_abClient_IP.GetHashCode();
-      h ^= m_aiPing.GetHashCode();
+      h ^= HashContents(m_abClient_IP);
+      h ^= HashContents(m_aiPing);
 
       h ^= m_iPID.GetHashCode();
       h ^= m_iPriority.GetHashCode();
       h ^= m_uiFBProtocolVersion.GetHashCode();
       h ^= m_iTransactionCount.GetHashCode();
 
-      h ^= m_sClient_Name.GetHashCode();
-      h ^= m_sDatabase.GetHashCode();
-      h ^= m_sDBRole.GetHashCode();
-      h ^= m_sDBUser.GetHashCode();
-      h ^= m_sSubnetName.GetHashCode();
-      h ^= m_sClientVersion.GetHashCode();
+      h ^= (m_sClient_Name ?? "").GetHashCode();
+      h ^= (m_sDatabase ?? "").GetHashCode();
+      h ^= (m_sDBRole ?? "").GetHashCode();
+      h ^= (m_sDBUser ?? "").GetHashCode();
+      h ^= (m_sSubnetName ?? "").GetHashCode();
+      h ^= (m_sClientVersion ?? "").GetHashCode();
 
       h ^= m_iTransferBytesIn.GetHashCode();
       h ^= m_iTransferBytesOut.GetHashCode();
@@ -485,8 +485,14 @@ namespace FBScannerPublic {
       h ^= m_iClientFlags.GetHashCode();
 
       h ^= m_iClientPID.GetHashCode();
-      h ^= m_sClientProcessName.GetHashCode();
+      h ^= (m_sClientProcessName ?? "").GetHashCode();
 
+      return h;
+    }
+    private static int HashContents(System.Collections.IEnumerable a_)
+    {
+      int h = 0;
+      if (a_ != null) foreach (object o in a_) h = h * 31 + o.GetHashCode();
       return h;
     }
     //----------------------------------------------------------------------------------------------
