@@ -119,8 +119,7 @@ namespace FBScannerPublic
 		}
 		public override int GetHashCode()
 		{
-			return base.GetHashCode()
-				^ m_iMessageType.GetHashCode()
+			return m_iMessageType.GetHashCode()
 				^ m_sMessage.GetHashCode()
 				;
 		}
