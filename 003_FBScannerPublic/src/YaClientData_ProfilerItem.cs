@@ -77,6 +77,7 @@ namespace FBScannerPublic
 			m_tsCPUTime_User_Min = o_.m_tsCPUTime_User_Min;
 			m_tsCPUTime_Priv_Max = o_.m_tsCPUTime_Priv_Max;
 			m_tsCPUTime_User_Max = o_.m_tsCPUTime_User_Max;
+			m_sCommand = o_.m_sCommand;
 		}
 
 		public override YaClientDataObj MakeCopy( int i_Action )
