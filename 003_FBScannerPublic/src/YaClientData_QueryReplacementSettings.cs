@@ -477,21 +477,24 @@ namespace FBScannerPublic
             // The key is the CRC32 of the raw bytes, so a rule only matches if its CRCHash was
             // computed over the same byte form of the same text.
             UInt32 ui_CRC = CRC32.CalculateCRC32(ab_SQL);
-            List<YaClientData_QueryReplacement> lo = (List<YaClientData_QueryReplacement>)m_ht[ui_CRC];
-
-            // No bucket for this checksum means no rule can match, so the byte-to-string
-            // conversion is skipped.
-            if (lo == null) { return null; }
-
-            String s_Q = MyHelper.GetString(ab_SQL, 0, ab_SQL.Length);
-
-            // Different queries can share a CRC bucket, so the exact text comparison decides the
-            // match; the first equal entry in bucket order wins.
-            foreach (YaClientData_QueryReplacement o in lo)
+            lock (this.loQueryReplacement)
             {
-                if (o.sOriginalQuery == s_Q)
+                List<YaClientData_QueryReplacement> lo = (List<YaClientData_QueryReplacement>)m_ht[ui_CRC];
+
+                // No bucket for this checksum means no rule can match, so the byte-to-string
+                // conversion is skipped.
+                if (lo == null) { return null; }
+
+                String s_Q = MyHelper.GetString(ab_SQL, 0, ab_SQL.Length);
+
+                // Different queries can share a CRC bucket, so the exact text comparison decides the
+                // match; the first equal entry in bucket order wins.
+                foreach (YaClientData_QueryReplacement o in lo)
                 {
-                    return o.GetReplacedQuery();
+                    if (o.sOriginalQuery == s_Q)
+                    {
+                        return o.GetReplacedQuery();
+                    }
                 }
             }
 
