@@ -45,11 +45,11 @@ namespace FBScannerPublic
         {
           return false;
         }
-        if (!base.Equals(obj_))
+        if (obj_.GetType() != GetType())
         {
           return false;
         }
-        // The cast assumes base.Equals already rejected objects of another type.
+        // The cast assumes the type check above already rejected objects of another type.
         DatabaseAccess o = (DatabaseAccess)obj_;
         if (m_iID != o.m_iID)
         {
@@ -68,7 +68,7 @@ namespace FBScannerPublic
 
       public override int GetHashCode()
       {
-        return base.GetHashCode() ^ m_iID.GetHashCode() ^ m_sDatabase.GetHashCode() ^ m_bAccess.GetHashCode();
+        return m_iID.GetHashCode() ^ m_sDatabase.GetHashCode() ^ m_bAccess.GetHashCode();
       }
     }
 
@@ -136,7 +136,7 @@ namespace FBScannerPublic
         {
           return false;
         }
-        if (!base.Equals(obj_))
+        if (obj_.GetType() != GetType())
         {
           return false;
         }
@@ -158,7 +158,7 @@ namespace FBScannerPublic
 
       public override int GetHashCode()
       {
-        return base.GetHashCode() ^ m_iID.GetHashCode() ^ m_sIPStart.GetHashCode() ^ m_sIPEnd.GetHashCode();
+        return m_iID.GetHashCode() ^ m_sIPStart.GetHashCode() ^ m_sIPEnd.GetHashCode();
       }
 
       [XmlIgnore]
@@ -214,15 +214,31 @@ namespace FBScannerPublic
         {
           i_Len = ab.Length;
         }
+        bool bAboveStart = false;
+        bool bBelowEnd = false;
         for (int i = 0; i < i_Len; i++)
         {
-          if (aa[i] > ab_IP[i])
+          if (!bAboveStart)
           {
-            return false;
+            if (aa[i] > ab_IP[i])
+            {
+              return false;
+            }
+            if (aa[i] < ab_IP[i])
+            {
+              bAboveStart = true;
+            }
           }
-          if (ab[i] < ab_IP[i])
+          if (!bBelowEnd)
           {
-            return false;
+            if (ab[i] < ab_IP[i])
+            {
+              return false;
+            }
+            if (ab[i] > ab_IP[i])
+            {
+              bBelowEnd = true;
+            }
           }
         }
         return true;
@@ -266,7 +282,7 @@ namespace FBScannerPublic
         {
           return false;
         }
-        if (!base.Equals(obj_))
+        if (obj_.GetType() != GetType())
         {
           return false;
         }
@@ -288,7 +304,7 @@ namespace FBScannerPublic
 
       public override int GetHashCode()
       {
-        return base.GetHashCode() ^ m_iID.GetHashCode() ^ m_sClientProcessName.GetHashCode() ^ m_bAccess.GetHashCode();
+        return m_iID.GetHashCode() ^ m_sClientProcessName.GetHashCode() ^ m_bAccess.GetHashCode();
       }
     }
 
