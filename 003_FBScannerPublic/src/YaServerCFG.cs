@@ -424,7 +424,12 @@ namespace FBScannerPublic
                 m_sServiceName = LoadCFG_Line_GetValue(s_);
 
             else if (s_.ToUpper().IndexOf("LOGS_TYPE") == 0)
-                iLogType = 0;
+            {
+                // The type is saved by its name (sLogType); a name no type has leaves it disabled.
+                string s_LogType = LoadCFG_Line_GetValue(s_).ToUpper();
+                for (iLogType = YaClientData_LogSettings.TYPE_MAX; iLogType > YaClientData_LogSettings.TYPE_MIN; iLogType--)
+                    if (sLogType == s_LogType) break;
+            }
 
             else if (s_.ToUpper().IndexOf("LOGS_PATH") == 0)
                 sLogsFilePath = LoadCFG_Line_GetValue(s_);
@@ -910,7 +915,7 @@ namespace FBScannerPublic
             if (iLast_Slide < 0)
                 iLast_Minus = s_FilePath.LastIndexOf('/');
             else
-                iLast_Minus = s_FilePath.LastIndexOf('/', iLast_Slide, s_FilePath.Length - iLast_Slide - 1);
+                iLast_Minus = s_FilePath.LastIndexOf('/', iLast_Slide);
             iLast_Slash = Math.Max(iLast_Slash, iLast_Minus);
             if (iLast_Slash < 0) iLast_Slash = 0; // if no path - to start scan
 
