@@ -82,6 +82,7 @@ namespace FBScanner
         {
             // 初期の値がＮｕｌｌなので止めるときは、これらの値をＮｕｌｌ化
             BeginAcceptSocket(null, null);
+            m_thread.Join();
         }
         #endregion
         #endregion
