@@ -187,22 +187,26 @@ namespace FBScanner
         public void ParseQuery(string s_Query)
         {
             m_mutexRelations.WaitOne();
-
-            string s_Del = ParseQuery_RemoveComment(s_Query);
-            List<string> loSubQuery = ParseQuery_ExtractSubQuery(s_Del);
-
-            foreach (string s_Q in loSubQuery)
+            try
             {
-                List<string> ls_Words = new List<string>();
-                List<string> ls_WordsUpper = new List<string>();
-                ParseQuery_Split(s_Q, ref ls_Words, ref ls_WordsUpper);
-                ParseQuery_Insert(ls_Words, ls_WordsUpper);
-                ParseQuery_Update(ls_Words, ls_WordsUpper);
-                ParseQuery_Execute(ls_Words, ls_WordsUpper);
-                ParseQuery_FromJoin(ls_Words, ls_WordsUpper);
-            }
+                string s_Del = ParseQuery_RemoveComment(s_Query);
+                List<string> loSubQuery = ParseQuery_ExtractSubQuery(s_Del);
 
-            m_mutexRelations.ReleaseMutex();
+                foreach (string s_Q in loSubQuery)
+                {
+                    List<string> ls_Words = new List<string>();
+                    List<string> ls_WordsUpper = new List<string>();
+                    ParseQuery_Split(s_Q, ref ls_Words, ref ls_WordsUpper);
+                    ParseQuery_Insert(ls_Words, ls_WordsUpper);
+                    ParseQuery_Update(ls_Words, ls_WordsUpper);
+                    ParseQuery_Execute(ls_Words, ls_WordsUpper);
+                    ParseQuery_FromJoin(ls_Words, ls_WordsUpper);
+                }
+            }
+            finally
+            {
+                m_mutexRelations.ReleaseMutex();
+            }
         }
 
         /// <summary>
@@ -275,7 +279,7 @@ namespace FBScanner
             while (i >= 0 && ((i = ls_WordsUpper.IndexOf("EXECUTE", i)) >= 0))
             {
                 i++;
-                if (ls_WordsUpper[i] == "PROCEDURE")
+                if (i < ls_WordsUpper.Count && ls_WordsUpper[i] == "PROCEDURE")
                 {
                     i++;
                     if (i < ls_Words.Count)
@@ -297,7 +301,7 @@ namespace FBScanner
             while (i >= 0 && ((i = ls_WordsUpper.IndexOf("INSERT", i)) >= 0))
             {
                 i++;
-                if (ls_WordsUpper[i] == "INTO")
+                if (i < ls_WordsUpper.Count && ls_WordsUpper[i] == "INTO")
                 {
                     i++;
                     if (i < ls_Words.Count)
