@@ -710,7 +710,15 @@ namespace FBScanner
                 {
                     uint ui_StartSignatrure = (uint)eFBScannerProtocol.StartOfStream;
                     uint ui_StopSignatrure = (uint)eFBScannerProtocol.StartOfStreamPlus;
-                    this.Send(ui_StartSignatrure, ab_Res, ui_StopSignatrure);
+                    mutexSendData.WaitOne();
+                    try
+                    {
+                        this.Send(ui_StartSignatrure, ab_Res, ui_StopSignatrure);
+                    }
+                    finally
+                    {
+                        mutexSendData.ReleaseMutex();
+                    }
                 }
             }
         }
@@ -988,7 +996,15 @@ namespace FBScanner
             {
                 throw new Exception("[BUGCHECK]\nabOut.Length != iSize + abProtocolVer.Length...");
             }
-            Send(abOut_);
+            mutexSendData.WaitOne();
+            try
+            {
+                Send(abOut_);
+            }
+            finally
+            {
+                mutexSendData.ReleaseMutex();
+            }
         }
 
         public override void RunStreamOut()
