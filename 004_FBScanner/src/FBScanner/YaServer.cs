@@ -257,13 +257,13 @@ namespace FBScanner
                 {
                     // Abort is the fallback for a listener still blocked, for example in
                     // AcceptSocket after the 5 s wait. Any exception from Abort is ignored.
-                    if (oThreadClient != null) oThreadClient.Abort();
+                    if (oThreadClient != null && oThreadClient != Thread.CurrentThread) oThreadClient.Abort();
                 }
                 catch (Exception)
                 { }
                 try
                 {
-                    if (oThreadMonitor != null) oThreadMonitor.Abort();
+                    if (oThreadMonitor != null && oThreadMonitor != Thread.CurrentThread) oThreadMonitor.Abort();
                 }
                 catch (Exception)
                 { }
