@@ -756,13 +756,13 @@ namespace FBScannerGridStyleControls
 			{
 				case 0:
 					// Level-0 rows are filtered by displayed value on every column except 0. A
-					// null cell value throws here.
+					// null cell value counts as an empty string.
 					for (ii = 1; ii < this.m_llsFilter.Count; ii++)
 					{
 						List<string> filterS = (List<string>)this.m_llsFilter[ii];
 						if (filterS.Count > 0)
 						{
-							cellValue = o_Row.Cells[ii].Value.ToString();
+							cellValue = Convert.ToString(o_Row.Cells[ii].Value);
 							if (filterS.IndexOf(cellValue) < 0)
 							{
 								return false;
@@ -788,6 +788,10 @@ namespace FBScannerGridStyleControls
 						{
 							return false;
 						}
+					}
+					else if (ViewStyle != 2)
+					{
+						return false;
 					}
 					break;
 				case 2:
