@@ -47,8 +47,15 @@ namespace FBScannerViewer
 
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ m_ht.GetHashCode() ^ m_sColumn.GetHashCode() ^ 
-                m_sTitle.GetHashCode();
+            // Built from the stored values only, as Equals compares; null values are skipped
+            // because a missing key and a null value compare equal.
+            int h = 0;
+            foreach (DictionaryEntry de in m_ht)
+            {
+                if (de.Value != null)
+                    h ^= de.Key.GetHashCode() * 31 + de.Value.GetHashCode();
+            }
+            return h;
         }
 
         public string GetValue(string s_Column)
