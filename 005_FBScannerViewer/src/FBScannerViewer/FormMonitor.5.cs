@@ -907,6 +907,7 @@ namespace FBScannerViewer
         private void MainMenu_SetVisibility()
         {
             toolStripMainMenuItemLatestQuery .Visible = false;
+            toolStripMainMenuItemPriority.Visible = false;
 
             FBScannerGridRow o_Row = (FBScannerGridRow)dataGridView1.CurrentRow;
             FBScannerGridRow o_RowMaster = null;
