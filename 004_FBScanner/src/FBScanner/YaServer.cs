@@ -529,8 +529,9 @@ namespace FBScanner
             try
             {
                 TcpListener oTcpListener = null;
-                // "*" at the start or "all" (any case, trimmed) binds to every interface. Any
-                // other value is resolved by DNS and only the first address is used.
+                // "*" at the start or "all" (any case, trimmed) binds to every interface. A literal
+                // address is used as given; any other value is resolved by DNS and only the first
+                // address is used.
                 if (m_oCFG.serverMonitor.IndexOf("*") == 0
                     || m_oCFG.serverMonitor.ToLower().Trim() == "all")
                 {
@@ -538,8 +539,9 @@ namespace FBScanner
                 }
                 else
                 {
-                    IPHostEntry oIPHostEntry = Dns.GetHostEntry(m_oCFG.serverMonitor);
-                    IPAddress oAddress = oIPHostEntry.AddressList[0];
+                    IPAddress oAddress;
+                    if (!IPAddress.TryParse(m_oCFG.serverMonitor, out oAddress))
+                        oAddress = Dns.GetHostEntry(m_oCFG.serverMonitor).AddressList[0];
                     oTcpListener = new TcpListener(oAddress, m_oCFG.portMonitor);
                 }
 
@@ -693,8 +695,9 @@ namespace FBScanner
                 return new TcpListener(new IPEndPoint(IPAddress.Any, i_Port));
             }
 
-            IPHostEntry oIPHostEntry = Dns.GetHostEntry(m_oCFG.serverClient);
-            IPAddress oAddress = oIPHostEntry.AddressList[0];
+            IPAddress oAddress;
+            if (!IPAddress.TryParse(m_oCFG.serverClient, out oAddress))
+                oAddress = Dns.GetHostEntry(m_oCFG.serverClient).AddressList[0];
             return new TcpListener(oAddress, i_Port);
         }
 
