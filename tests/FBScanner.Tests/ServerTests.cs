@@ -246,6 +246,10 @@ namespace FBScanner.Tests
 				Assert.Contains("User           = SYSDBA", s_Out);
 				Assert.Contains("Database       = test", s_Out);
 				Assert.Contains("PID 999999 not found", Console_("-on_client_pid 999999"));
+				// Several queries on one command line each print their answer.
+				s_Out = Console_("-on_client_pid 999999 -on_client_ip 127.0.0.1");
+				Assert.Contains("PID 999999 not found", s_Out);
+				Assert.Contains("User           = SYSDBA", s_Out);
 			}
 		}
 
@@ -346,8 +350,11 @@ namespace FBScanner.Tests
 			using (MonitorClient m = new MonitorClient(m_oFx.iMonitorPort))
 			using (FbConnection c = Open(m, out o_Con))
 			using (FbDataReader r = new FbCommand("select ID from FBS_SERVER_T", c).ExecuteReader())
+			// A running statement whose bracketed text ends in EXECUTE or INSERT is parsed too.
+			using (FbDataReader r2 = new FbCommand("select '(execute)', '(insert)' from RDB$DATABASE", c).ExecuteReader())
 			{
 				r.Read();
+				r2.Read();
 				m.oClient.SendData((int)eFBScannerProtocol.LockedDependencies_Show, o_Con.iID, 0L);
 				Assert.NotNull(m.Find<YaClientData_LockedDep>(o => o.sRelation == "FBS_SERVER_T", true));
 

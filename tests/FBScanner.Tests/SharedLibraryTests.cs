@@ -52,6 +52,7 @@ namespace FBScanner.Tests
 			o_CFG.serverFb = "127.0.0.1";
 			o_CFG.sPSW_Decrypted_Admin = "adminpw";
 			o_CFG.sPSW_Decrypted_RO = "ropw";
+			o_CFG.iLogType = YaClientData_LogSettings.TYPE_NATIVE;
 			o_CFG.SaveCFG();
 
 			YaServerCFG o_ = YaServerCFG.MakeAndLoadCFG(s_Dir);
@@ -59,6 +60,7 @@ namespace FBScanner.Tests
 			Assert.Equal(3053, o_.portYa);
 			Assert.Equal(30151, o_.portMonitor);
 			Assert.Equal("127.0.0.1", o_.serverFb);
+			Assert.Equal(YaClientData_LogSettings.TYPE_NATIVE, o_.iLogType);
 			Assert.DoesNotContain("adminpw", System.IO.File.ReadAllText(o_.sFileNameCFG));
 			// A monitor sends the hash that ViewerClientObj(server, password) makes.
 			Assert.Equal(21, o_.CheckPasswordHash(Hash("adminpw")));
@@ -77,6 +79,13 @@ namespace FBScanner.Tests
 			o_.loIPAccess.Add(o_IP);
 			Assert.True(o_.CheckIP(new byte[] { 127, 0, 0, 5 }));
 			Assert.False(o_.CheckIP(new byte[] { 10, 1, 2, 3 }));
+			// A range compares addresses as a whole, not part by part.
+			YaClientData_Restriction.IPAccess o_Range = new YaClientData_Restriction.IPAccess();
+			o_Range.sIPStart = "10.0.1.200";
+			o_Range.sIPEnd = "10.0.2.50";
+			o_.loIPAccess.Add(o_Range);
+			Assert.True(o_.CheckIP(new byte[] { 10, 0, 1, 250 }));
+			Assert.False(o_.CheckIP(new byte[] { 10, 0, 2, 60 }));
 
 			o_.bDatabaseCaseSensitivity = false;
 			YaClientData_Restriction.DatabaseAccess o_DB = new YaClientData_Restriction.DatabaseAccess();
