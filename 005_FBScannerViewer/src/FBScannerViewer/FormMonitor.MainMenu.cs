@@ -268,7 +268,7 @@ namespace FBScannerViewer
 			Disconnect();
 		}
 
-		private void toolStripMainMenuItemColumn_Click(object sender, EventArgs e)
+		private void toolStripMenuItemRecentServer_Click(object sender, EventArgs e)
 		{
 			try
 			{

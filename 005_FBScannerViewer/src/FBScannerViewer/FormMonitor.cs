@@ -401,8 +401,8 @@ namespace FBScannerViewer
 				toolStripMenuItemRecentServer.Size = new System.Drawing.Size(152, 22);
 				toolStripMenuItemRecentServer.Text = s_RecentServer;
 				// Every recent-server menu item gets the same click handler, which reads the
-				// address from the item's Text.
-				toolStripMenuItemRecentServer.Click += new System.EventHandler(this.toolStripMainMenuItemColumn_Click);
+				// address from the item's Name.
+				toolStripMenuItemRecentServer.Click += new System.EventHandler(this.toolStripMenuItemRecentServer_Click);
 				this.toolStripMainMenuItemRecentServers.DropDownItems.Add(toolStripMenuItemRecentServer);
 			}
 
