@@ -1255,6 +1255,21 @@ namespace FBScannerPublic
     public class PortTester
     {
         /// <summary>
+        /// The address a listener on s_Interface binds. A leading "*" or the word "all" (any case,
+        /// with surrounding spaces allowed) means every interface, a literal address is used as
+        /// given (it may have no reverse name), and any other name gives its first resolved address.
+        /// </summary>
+        public static System.Net.IPAddress InterfaceAddress(string s_Interface)
+        {
+            if (s_Interface.IndexOf("*") == 0 || s_Interface.ToLower().Trim() == "all")
+                return System.Net.IPAddress.Any;
+            System.Net.IPAddress addr;
+            if (!System.Net.IPAddress.TryParse(s_Interface, out addr))
+                addr = System.Net.Dns.GetHostEntry(s_Interface).AddressList[0];
+            return addr;
+        }
+
+        /// <summary>
         /// Tries to bind the port exclusively. Any failure, including a host name that cannot be
         /// resolved, counts as "used".
         /// </summary>
@@ -1264,24 +1279,7 @@ namespace FBScannerPublic
 
             try
             {
-                // A leading "*" or the word "all" (any case, with surrounding spaces allowed)
-                // means every interface.
-                if (s_Interface.IndexOf("*") == 0 || s_Interface.ToLower().Trim() == "all")
-                {
-                    listener = new System.Net.Sockets.TcpListener(
-                    new System.Net.IPEndPoint(System.Net.IPAddress.Any, i_ListenerPort));
-                }
-                else
-                {
-                    // A literal address is used as given. Otherwise only the first resolved address is tested.
-                    System.Net.IPAddress addr;
-                    if (!System.Net.IPAddress.TryParse(s_Interface, out addr))
-                    {
-                        addr = System.Net.Dns.GetHostEntry(s_Interface).AddressList[0];
-                    }
-
-                    listener = new System.Net.Sockets.TcpListener(addr, i_ListenerPort);
-                }
+                listener = new System.Net.Sockets.TcpListener(InterfaceAddress(s_Interface), i_ListenerPort);
 
 
                 // Exclusive use makes a port that is shared or already bound elsewhere fail to

@@ -528,22 +528,8 @@ namespace FBScanner
         {
             try
             {
-                TcpListener oTcpListener = null;
-                // "*" at the start or "all" (any case, trimmed) binds to every interface. A literal
-                // address is used as given; any other value is resolved by DNS and only the first
-                // address is used.
-                if (m_oCFG.serverMonitor.IndexOf("*") == 0
-                    || m_oCFG.serverMonitor.ToLower().Trim() == "all")
-                {
-                    oTcpListener = new TcpListener(new IPEndPoint(IPAddress.Any, m_oCFG.portMonitor));
-                }
-                else
-                {
-                    IPAddress oAddress;
-                    if (!IPAddress.TryParse(m_oCFG.serverMonitor, out oAddress))
-                        oAddress = Dns.GetHostEntry(m_oCFG.serverMonitor).AddressList[0];
-                    oTcpListener = new TcpListener(oAddress, m_oCFG.portMonitor);
-                }
+                // "*" or "all" binds to every interface, otherwise the address the setting names.
+                TcpListener oTcpListener = new TcpListener(PortTester.InterfaceAddress(m_oCFG.serverMonitor), m_oCFG.portMonitor);
 
                 oTcpListener.ExclusiveAddressUse = Environment.OSVersion.Platform == PlatformID.Win32NT;
                 oTcpListener.Start();
@@ -689,16 +675,7 @@ namespace FBScanner
         /// </summary>
         public TcpListener ListenerClient_New(int i_Port)
         {
-            if (m_oCFG.serverClient.IndexOf("*") == 0
-                || m_oCFG.serverClient.ToLower().Trim() == "all")
-            {
-                return new TcpListener(new IPEndPoint(IPAddress.Any, i_Port));
-            }
-
-            IPAddress oAddress;
-            if (!IPAddress.TryParse(m_oCFG.serverClient, out oAddress))
-                oAddress = Dns.GetHostEntry(m_oCFG.serverClient).AddressList[0];
-            return new TcpListener(oAddress, i_Port);
+            return new TcpListener(PortTester.InterfaceAddress(m_oCFG.serverClient), i_Port);
         }
 
         public void Run_ListenerClients()
