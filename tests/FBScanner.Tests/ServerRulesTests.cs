@@ -87,7 +87,8 @@ namespace FBScanner.Tests
 		{
 			using (MonitorClient m = Monitor())
 			{
-				m.oClient.SendData((int)eFBScannerProtocol.Subnets_Set, -1L, Bytes(MyHelper.GetBytesWithSize("127.0.0.*"), MyHelper.GetBytesWithSize("loopback net")));
+				// The rule's data reaches the server in two reads.
+				m.SendInTwoReads(eFBScannerProtocol.Subnets_Set, -1L, Bytes(MyHelper.GetBytesWithSize("127.0.0.*"), MyHelper.GetBytesWithSize("loopback net")), 30);
 				YaClientData_Con o_Con = null;
 				Assert.True(WaitFor(() => { using (Open(m, out o_Con)) return o_Con.sSubnetName == "loopback net"; }));
 			}

@@ -114,6 +114,19 @@ namespace FBScanner.Tests
 		public List<YaClientDataObj> All { get { lock (this) return m_loAll.ToList(); } }
 		public void ClearAll() { lock (this) m_loAll.Clear(); }
 
+		/// <summary>Sends a command (with its data, as SendData does) so that the server gets its first i_First bytes in one read and the rest in the next.</summary>
+		public void SendInTwoReads(eFBScannerProtocol e_Command, long i_ID, byte[] ab_Data, int i_First)
+		{
+			byte[] ab = MyHelper.Merge(BitConverter.GetBytes((int)e_Command), MyHelper.Merge(BitConverter.GetBytes(i_ID), BitConverter.GetBytes(0L), false), false);
+			if (ab_Data != null) ab = MyHelper.Merge(ab, MyHelper.GetBytesWithSize(ab_Data), false);
+			NetworkStream o_Stream = (NetworkStream)typeof(ClientObj).GetField("streamClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(oClient);
+			oClient.mutexSendData.WaitOne();
+			o_Stream.Write(ab, 0, i_First);
+			Thread.Sleep(500);
+			o_Stream.Write(ab, i_First, ab.Length - i_First);
+			oClient.mutexSendData.ReleaseMutex();
+		}
+
 		public T Find<T>(Func<T, bool> f, bool b_All = false) where T : YaClientDataObj
 		{
 			return ServerTests.WaitFor(() => (b_All ? All : Current).OfType<T>().FirstOrDefault(f));
@@ -315,7 +328,7 @@ namespace FBScanner.Tests
 			{
 				using (FbConnection c2 = Open(m, out o_2))
 				{
-					m.oClient.SendData((int)eFBScannerProtocol.PingOID, o_1.iID, 0L);
+					m.SendInTwoReads(eFBScannerProtocol.PingOID, o_1.iID, null, 10);
 					Assert.NotNull(m.Find<YaClientData_Con>(o => o.iID == o_1.iID && o.aiPing != null && o.aiPing.Length > 0));
 					Assert.Empty(m.Current.OfType<YaClientData_Con>().Single(o => o.iID == o_2.iID).aiPing ?? new int[0]);
 					m.oClient.SendData((int)eFBScannerProtocol.Ping, 0L, 0L);

@@ -216,6 +216,9 @@ namespace FBScanner
             int iOffset_ = 0;
             do
             {
+                // Where the command being parsed starts: RunStreamIn keeps the bytes from here on
+                // when the command has not all come yet.
+                bufferInOffset = iOffset_;
                 if (bufferInSize - iOffset_ < 20)
                 {
                     return;
@@ -542,6 +545,7 @@ namespace FBScanner
                 }
 
             } while (iOffset_ < bufferInSize);
+            bufferInOffset = iOffset_;
         }
 
         private void SetLogType(int iParam0_32)
@@ -1345,16 +1349,35 @@ namespace FBScanner
         {
             this.bufferInSize = 0;
             this.bufferIn = new byte[m_iBufferIn_InitSize];
+            // The first bufferInOffset bytes of bufferIn are a command that an earlier read
+            // brought only in part; the next read goes on after them.
+            this.bufferInOffset = 0;
             try
             {
-                while ((this.bufferInSize = this.streamClient.Read(this.bufferIn, 0, this.bufferIn.Length)) != 0)
+                while ((this.bufferInSize = this.streamClient.Read(this.bufferIn, this.bufferInOffset, this.bufferIn.Length - this.bufferInOffset)) != 0)
                 {
                     if (bufferInSize <= 0)
                     {
                         throw new Exception("bufferInSize<0");
                     }
 
-                    this.OnStreamIn();
+                    this.bufferInSize += this.bufferInOffset;
+                    // Cut to the bytes received, so that a command whose data is still on its way
+                    // fails the range checks, which read up to the array's length.
+                    Array.Resize(ref this.bufferIn, this.bufferInSize);
+                    try
+                    {
+                        this.OnStreamIn();
+                    }
+                    catch (ArgumentException eAE_) when (!(eAE_ is ArgumentNullException))
+                    {
+                        // Read past the bytes received: the command from bufferInOffset on is
+                        // parsed again with the next read.
+                    }
+                    byte[] ab_ = new byte[Math.Max(m_iBufferIn_InitSize, 2 * (this.bufferInSize - this.bufferInOffset))];
+                    Array.Copy(this.bufferIn, this.bufferInOffset, ab_, 0, this.bufferInSize - this.bufferInOffset);
+                    this.bufferInOffset = this.bufferInSize - this.bufferInOffset;
+                    this.bufferIn = ab_;
                 }
             }
             catch (ArgumentNullException eANE_)
