@@ -109,8 +109,8 @@ namespace FBScannerPublic
 
             string s_Error = "unknown error";
 
-            // An existing handle is reopened rather than connecting again; on success the handle
-            // is still reset to -1, so m_bOpened ends up false.
+            // An existing handle is reopened rather than connecting again; on failure it is freed
+            // and reset to -1.
             if (m_iConnect >= 0)
             {
                 int iRet = FBScannerTALRERIO_Wrapper.FBClient_Open(m_iConnect);
@@ -135,12 +135,12 @@ namespace FBScannerPublic
                     finally
                     {
                         // Close() is not used here because the handle was already freed above and
-                        // Close would close and free it a second time; DenyOfService throws, so
-                        // the reset of m_iConnect below is skipped on this path.
+                        // Close would close and free it a second time. The handle is reset before
+                        // DenyOfService, which throws.
+                        m_iConnect = -1;
                         DenyOfService(s_Error); // cannot use Close() here!
                     }
                 }
-                m_iConnect = -1;
             }
             else
             {

@@ -162,7 +162,15 @@ namespace FBScanner.Tests
 
 			// The log server writes each sample to FBSCANNER$TRA.
 			FBScannerLogNative_Connect o_Log = new FBScannerLogNative_Connect();
+			string s_LogError = null;
+			o_Log.OnDenyOfService += (o_, s_) => s_LogError = s_;
 			o_Log.Set(NativeCS(s_File, "masterkey"), 1000, true);
+			Assert.True(o_Log.OpenConnect());
+			// A sample the table refuses (a file name longer than its column) fails alone: the
+			// connection opens again and the next sample is written.
+			lo[1].sDBFileName = new string('x', 600);
+			o_Log.SaveToDB(lo[1]);
+			Assert.NotNull(s_LogError);
 			Assert.True(o_Log.OpenConnect());
 			o_Log.SaveToDB(lo[0]);
 			o_Log.Commit();
