@@ -178,7 +178,10 @@ namespace FBScannerPublic
 					ICollection o_All = m_ht.Values;
 					foreach ( TransInfoCollector o in o_All )
 					{
-						m_loTempForSave.AddRange( o.Stop() );
+						// The collector stays in m_ht, so its samples are taken out of it rather
+						// than copied, or GetData would hand them out twice.
+						o.Stop();
+						o.GetData( ref m_loTempForSave );
 					}
 				}
 
