@@ -122,11 +122,11 @@ namespace FBScannerPublic
 			public uint flFlags;
 			public IntPtr lpOriginator;
 			/// <summary>
-			/// nRecipCount must equal the length of lpRecips, because MAPI reads that many entries.
+			/// nRecipCount must equal the number of entries at lpRecips, because MAPI reads that
+			/// many. The runtime cannot marshal an array field as a pointer, so it is passed as one.
 			/// </summary>
 			public uint nRecipCount;
-			[MarshalAs(UnmanagedType.LPArray)]
-			public MAPIRecipDesc[] lpRecips;
+			public IntPtr lpRecips; // MAPIRecipDesc[]
 			public uint nFileCount;
 			public IntPtr lpFiles; // MAPIFileDesc[]
 		}
@@ -171,8 +171,7 @@ namespace FBScannerPublic
 			mapiMsg.lpOriginator = MAPI32Wrapper.MAPIRecipDesc2IntPtr(mapiOriginator);
 
 			mapiMsg.nRecipCount = 1;
-			mapiMsg.lpRecips = new MAPIRecipDesc[1];
-			mapiMsg.lpRecips[0] = mapiRecipDesc;
+			mapiMsg.lpRecips = MAPI32Wrapper.MAPIRecipDesc2IntPtr(mapiRecipDesc);
 			mapiMsg.nFileCount = 0;
 			mapiMsg.lpFiles = IntPtr.Zero;
 
