@@ -41,8 +41,9 @@ namespace FBScannerPublic
 
 			m_tsCPUTime_Priv_Total = new TimeSpan();
 			m_tsCPUTime_User_Total = new TimeSpan();
-			m_tsCPUTime_Priv_Min = new TimeSpan();
-			m_tsCPUTime_User_Min = new TimeSpan();
+			// The minimums start above any time, so the first CPUTime_Add sets them.
+			m_tsCPUTime_Priv_Min = TimeSpan.MaxValue;
+			m_tsCPUTime_User_Min = TimeSpan.MaxValue;
 			m_tsCPUTime_Priv_Max = new TimeSpan();
 			m_tsCPUTime_User_Max = new TimeSpan();
 
