@@ -283,10 +283,10 @@ namespace FBScannerPublic
             }
             catch (Exception oEx)
             {
-                // A failure here is only logged. The button's DialogResult is OK, so the form
-                // still closes as accepted, and any list cleared before the failure stays partly
-                // rebuilt.
+                // A failure here is logged and the form stays open instead of closing as accepted,
+                // so the caller never takes the partly rebuilt lists.
                 MyError.ErrorLog("Error: " + oEx.ToString());
+                this.DialogResult = DialogResult.None;
             }
         }
 
