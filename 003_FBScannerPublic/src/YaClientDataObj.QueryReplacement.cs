@@ -111,7 +111,9 @@ namespace FBScannerPublic
 			}
 
 			//        first base
-			if (!base.Equals(obj_))
+			// The base class has no Equals of its own (Object's compares references), so
+			// the base step checks the type alone.
+			if (obj_.GetType() != GetType())
 			{
 				return false;
 			}

@@ -387,7 +387,9 @@ namespace FBScannerPublic
       {
         return false;
       }
-      if (!base.Equals(obj_))
+      // The base class has no Equals of its own (Object's compares references), so
+      // the base step checks the type alone.
+      if (obj_.GetType() != GetType())
       {
         return false;
       }
