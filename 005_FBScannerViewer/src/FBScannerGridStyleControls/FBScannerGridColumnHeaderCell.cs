@@ -9,28 +9,28 @@ namespace FBScannerGridStyleControls {
 
         public bool AutoFilterVisible {
             get { return m_bAutoFilterVisible; }
-            // DataGridView is null until the cell belongs to a grid. Changing this value before
-            // then throws on the invalidate call. An unchanged value returns early and causes no
-            // repaint.
+            // DataGridView is null until the cell belongs to a grid; a change made before then
+            // is only stored, and the grid paints it once the cell is added. An unchanged value
+            // returns early and causes no repaint.
             set {
                 if (m_bAutoFilterVisible == value) {
                     return;
                 }
                 m_bAutoFilterVisible = value;
-                DataGridView.InvalidateCell(this);
+                DataGridView?.InvalidateCell(this);
             }
         }
 
         public bool AutoFilterIsSet {
             get { return m_bAutoFilterIsSet; }
-            // Follows the same rules as AutoFilterVisible: the cell must belong to a grid before a
-            // change, and an equal value does nothing.
+            // Follows the same rules as AutoFilterVisible: a change is repainted only when the cell
+            // belongs to a grid, and an equal value does nothing.
             set {
                 if (m_bAutoFilterIsSet == value) {
                     return;
                 }
                 m_bAutoFilterIsSet = value;
-                DataGridView.InvalidateCell(this);
+                DataGridView?.InvalidateCell(this);
             }
         }
 
