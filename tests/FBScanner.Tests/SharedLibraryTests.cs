@@ -105,5 +105,40 @@ namespace FBScanner.Tests
 			Assert.True(o_.CheckClientProcessName("ISQL-FB"));
 			Assert.False(o_.CheckClientProcessName("other"));
 		}
+
+		[Fact]
+		public void RestrictionAndQueryReplacementCompareEqualToTheirCopies()
+		{
+			YaClientData_Restriction o_R = new YaClientData_Restriction(5L);
+			o_R.sDBUser = "SYSDBA";
+			YaClientData_Restriction.IPAccess o_IP = new YaClientData_Restriction.IPAccess();
+			o_IP.sIPStart = "127.0.0.1";
+			o_IP.sIPEnd = "127.0.0.9";
+			o_R.loIPAccess.Add(o_IP);
+			Assert.Equal(o_R, o_R.MakeCopy());
+			YaClientData_Restriction o_Other = new YaClientData_Restriction(o_R);
+			o_Other.sDBUser = "OTHER";
+			Assert.NotEqual(o_R, o_Other);
+
+			YaClientData_QueryReplacement o_Q = new YaClientData_QueryReplacement(6L);
+			o_Q.sOriginalQuery = "select 1 from rdb$database";
+			o_Q.sReplacedQuery = "select 2 from rdb$database";
+			Assert.True(o_Q == new YaClientData_QueryReplacement(o_Q));
+		}
+
+		[Fact]
+		public void ProfilerItemKeepsLeastAndMostCPUTimeOfItsRuns()
+		{
+			YaClientData o_Stmt = new YaClientData(7L, YaClientData.OBJECT_TYPE__STATEMENT);
+			o_Stmt.abCommand = MyHelper.ToByte("select 1 from rdb$database");
+			// As LockedDependencies adds a statement's runs.
+			YaClientData_ProfilerItem o_ = new YaClientData_ProfilerItem(new YaClientData_Con(8L), o_Stmt);
+			o_.CPUTime_Add(TimeSpan.FromMilliseconds(30), TimeSpan.FromMilliseconds(20));
+			o_.CPUTime_Add(TimeSpan.FromMilliseconds(10), TimeSpan.FromMilliseconds(40));
+			Assert.Equal(TimeSpan.FromMilliseconds(10), o_.tsCPUTime_User_Min);
+			Assert.Equal(TimeSpan.FromMilliseconds(30), o_.tsCPUTime_User_Max);
+			Assert.Equal(TimeSpan.FromMilliseconds(20), o_.tsCPUTime_Priv_Min);
+			Assert.Equal(TimeSpan.FromMilliseconds(40), o_.tsCPUTime_Priv_Max);
+		}
 	}
 }

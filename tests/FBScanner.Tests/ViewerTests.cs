@@ -718,6 +718,12 @@ namespace FBScanner.Tests
 				Assert.True(o_Grid.GetRow_OnID(10).Visible);
 				Assert.False(o_Grid.GetRow_OnID(11).Visible);
 				Assert.False(o_Grid.GetRow_OnID(31).Visible);
+
+				// A column's filter marks may be set before it is added to the grid, as designer code does.
+				FBScannerGridColumn o_Column = new FBScannerGridColumn();
+				o_Column.AutoFilterVisible = true;
+				o_Column.AutoFilterIsSet = true;
+				o_Grid.Columns.Add(o_Column);
 			}
 		}
 	}
