@@ -44,7 +44,7 @@ namespace FBScanner.Tests
 			return m;
 		}
 
-		private static byte[] Bytes(params byte[][] aab)
+		internal static byte[] Bytes(params byte[][] aab)
 		{
 			return aab.Aggregate((a, b) => MyHelper.Merge(a, b, false));
 		}

@@ -117,8 +117,7 @@ namespace FBScanner.Tests
 		/// <summary>Sends a command (with its data, as SendData does) so that the server gets its first i_First bytes in one read and the rest in the next.</summary>
 		public void SendInTwoReads(eFBScannerProtocol e_Command, long i_ID, byte[] ab_Data, int i_First)
 		{
-			byte[] ab = MyHelper.Merge(BitConverter.GetBytes((int)e_Command), MyHelper.Merge(BitConverter.GetBytes(i_ID), BitConverter.GetBytes(0L), false), false);
-			if (ab_Data != null) ab = MyHelper.Merge(ab, MyHelper.GetBytesWithSize(ab_Data), false);
+			byte[] ab = ServerTests.Bytes(BitConverter.GetBytes((int)e_Command), BitConverter.GetBytes(i_ID), BitConverter.GetBytes(0L), ab_Data == null ? new byte[0] : MyHelper.GetBytesWithSize(ab_Data));
 			NetworkStream o_Stream = (NetworkStream)typeof(ClientObj).GetField("streamClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(oClient);
 			oClient.mutexSendData.WaitOne();
 			o_Stream.Write(ab, 0, i_First);
